@@ -1,6 +1,6 @@
 using LuaFramework;
 using UnityEngine;
-using MyJson;
+using static MyJson;
  public class GameCenterManager {
 	public GameCenterManager () {}
 

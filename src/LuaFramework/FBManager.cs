@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using LuaInterface;
 using Facebook.Unity;
-using MyJson;
+using static MyJson;
 using System.Collections.Generic;
 using System.IO;
 namespace LuaFramework

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using LuaInterface;
-using DG.Tweening;
 
 namespace LuaFramework
 {

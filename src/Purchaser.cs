@@ -1,0 +1,7 @@
+public class Purchaser
+{
+}
+
+public class PurchaserNew
+{
+}
