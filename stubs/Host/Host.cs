@@ -91,7 +91,7 @@ public static class Host
     }
 
     /// <summary>A UI Button of that name is pressed; otherwise a GUI button with that label.</summary>
-    static void Click(string label)
+    public static void Click(string label)
     {
         GameObject go = GameObject.Find(label);
         Button button = go != null ? go.GetComponent<Button>() : null;
@@ -131,7 +131,7 @@ public static class Host
         Make("No", tips, typeof(Button));
     }
 
-    static void BuildScene(string scene)
+    public static void BuildScene(string scene)
     {
         BuildCanvas();
         switch (scene)
@@ -155,7 +155,7 @@ public static class Host
     }
 
     /// <summary>TestSocket names fixed addresses: after its Start they point at this machine.</summary>
-    static void PointTestSocketHere(int httpPort, int tcpPort)
+    public static void PointTestSocketHere(int httpPort, int tcpPort)
     {
         TestSocket t = TestSocket.Instance;
         AppConst.HttpAddress = "http://127.0.0.1:" + httpPort;
