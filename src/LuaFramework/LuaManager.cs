@@ -14,7 +14,7 @@ namespace LuaFramework
         /// </summary>
         public static string LuaRoot
         {
-            get { return AppConst.LuaBundleMode ? Util.DataPath + "lua/" : AppConst.FrameworkRoot + "/Lua/"; }
+            get { return AppConst.LuaBundleMode ? Util.DataPath + "lua/" : Application.dataPath + "/Lua/"; }
         }
 
         public void InitStart(Action done)

@@ -45,6 +45,7 @@ namespace LuaFramework
             }
             AssetBundleInfo info = LoadAssetBundle(key);
             UObject obj = info == null ? null : info.m_AssetBundle.LoadAsset(assetName);
+            if (obj == null) Release(key, false);   //没找到资源，不保留引用
             if (func != null) func(obj == null ? new UObject[0] : new UObject[] { obj });
         }
 
@@ -89,12 +90,7 @@ namespace LuaFramework
         public void UnloadAssetBundle(string abName, bool isThorough)
         {
             string key = GetAbName(abName);
-            if (!m_LoadedAssetBundles.ContainsKey(key)) return;
-            UnloadAssetBundleInternal(key, isThorough);
-            foreach (string dep in GetDependencies(key))
-            {
-                UnloadAssetBundleInternal(dep, isThorough);
-            }
+            if (m_LoadedAssetBundles.ContainsKey(key)) Release(key, isThorough);
         }
 
         //清单里的包名：小写并带扩展名
@@ -117,6 +113,15 @@ namespace LuaFramework
             }
             info.m_ReferencedCount++;
             return info;
+        }
+
+        void Release(string abName, bool isThorough)
+        {
+            UnloadAssetBundleInternal(abName, isThorough);
+            foreach (string dep in GetDependencies(abName))
+            {
+                UnloadAssetBundleInternal(dep, isThorough);
+            }
         }
 
         void UnloadAssetBundleInternal(string abName, bool isThorough)
