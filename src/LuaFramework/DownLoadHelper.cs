@@ -313,7 +313,7 @@ namespace LuaFramework
                         proTrack = 100;
                     }
                 }
-                Md5Manager.UpdateLocalRes(info.resName, info.md5, info.size.ToString(), info.sourceName);
+                Md5Manager.UpdateLocalRes(info.resName, info.md5.Split('-')[0], info.size.ToString(), info.sourceName);
             }            
         }
 

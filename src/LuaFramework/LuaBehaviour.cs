@@ -12,9 +12,10 @@ namespace LuaFramework
         public static Dictionary<string, Dictionary<string, Font>> fonts = new Dictionary<string, Dictionary<string, Font>>();
         public string abName;
 
+        //只移除本组件(PanelManager.ClearChild: ForwardParent下的面板保留)，释放在OnDestroy
         public void Destroy()
         {
-            GameObject.Destroy(gameObject);
+            GameObject.Destroy(this);
         }
 
         //直接销毁物体(如ClosePanel)时也会释放

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UObject = UnityEngine.Object;
@@ -6,7 +7,7 @@ using UObject = UnityEngine.Object;
 namespace LuaFramework
 {
     /// <summary>
-    /// 同步从磁盘加载AssetBundle（先加载依赖），按引用计数卸载
+    /// 从磁盘加载AssetBundle（先加载依赖），在之后的帧回调，按引用计数卸载
     /// </summary>
     public class ResourceManager : Manager
     {
@@ -34,10 +35,16 @@ namespace LuaFramework
         }
 
         /// <summary>
-        /// 加载包及其依赖，每次调用给包和依赖各加一个引用；找不到资源时回调空数组
+        /// 异步加载包及其依赖，下一帧起回调；每次回调给包和依赖各加一个引用；找不到资源时回调空数组
         /// </summary>
         public void LoadPrefab(string abName, string assetName, Action<UObject[]> func)
         {
+            StartCoroutine(OnLoadPrefab(abName, assetName, func));
+        }
+
+        IEnumerator OnLoadPrefab(string abName, string assetName, Action<UObject[]> func)
+        {
+            yield return null;
             string key = GetAbName(abName);
             foreach (string dep in GetDependencies(key))
             {
@@ -50,12 +57,16 @@ namespace LuaFramework
         }
 
         /// <summary>
-        /// 已加载包里的资源，包未加载时返回null
+        /// 已加载包里的资源，包未加载时返回null；找到时和LoadPrefab一样给包和依赖各加一个引用(由面板销毁时释放)
         /// </summary>
         public GameObject GetPrefab(string abName, string assetName)
         {
             AssetBundleInfo info = GetLoadedAssetBundle(abName);
-            return info == null ? null : info.m_AssetBundle.LoadAsset<GameObject>(assetName);
+            GameObject prefab = info == null ? null : info.m_AssetBundle.LoadAsset<GameObject>(assetName);
+            if (prefab == null) return null;
+            foreach (string dep in GetDependencies(info.m_abName)) LoadAssetBundle(dep);
+            info.m_ReferencedCount++;
+            return prefab;
         }
 
         public AssetBundleInfo GetLoadedAssetBundle(string abName)
