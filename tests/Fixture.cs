@@ -27,7 +27,6 @@ public sealed class Game : IDisposable
         RestoreStatics();
         EngineHost.Reset();
         EngineHost.EchoLog = false;
-        AppsFlyer.Calls.Clear();
         Application.dataPath = AppContext.BaseDirectory.TrimEnd('/');
         Application.streamingAssetsPath = Path.Combine(Root, "package");
         Application.persistentDataPath = Path.Combine(Root, "data");
@@ -46,7 +45,7 @@ public sealed class Game : IDisposable
         if (initial == null)
         {
             initial = new Dictionary<FieldInfo, object>();
-            foreach (Type t in typeof(Main).Assembly.GetTypes())
+            foreach (Type t in typeof(Main).Assembly.GetTypes().Concat(typeof(AppsFlyer).Assembly.GetTypes()))
             {
                 if (t.ContainsGenericParameters) continue;
                 RuntimeHelpers.RunClassConstructor(t.TypeHandle);
@@ -117,6 +116,12 @@ public sealed class Game : IDisposable
     public bool RunUntil(Func<bool> condition, float seconds = 10)
     {
         return EngineHost.RunUntil(condition, seconds);
+    }
+
+    /// <summary>The log so far, a line each (Lua's print included).</summary>
+    public string LogText
+    {
+        get { return string.Join("\n", EngineHost.Log); }
     }
 
     public bool Logged(string text)

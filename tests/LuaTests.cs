@@ -17,16 +17,6 @@ public class LuaTests
         + "function Probe.Tips(n, total)\n  GameManager:CreateLoad()\n  GameManager:SetPreLoadTips(n, total)\n  return n / total\nend\n"
         + "function Probe.Token(token)\n  GameManager:SaveAuthTokenToLocal(token)\nend\n";
 
-    /// <summary>Lua's print writes to the console: kept here for the test.</summary>
-    sealed class Printed : IDisposable
-    {
-        readonly TextWriter console = Console.Out;
-        readonly StringWriter text = new StringWriter();
-        public Printed() { Console.SetOut(text); }
-        public override string ToString() { return text.ToString(); }
-        public void Dispose() { Console.SetOut(console); }
-    }
-
     static byte[] Zip(params string[] nameAndText)
     {
         MemoryStream ms = new MemoryStream();
@@ -66,11 +56,10 @@ public class LuaTests
     [Fact]
     public void MainStartUpRunsGameLuaUnpacksBaseDataAndLoadsFontsThenPrepares()
     {
-        using (Printed printed = new Printed())
         using (Game game = Boot())
         {
-            Assert.True(game.RunUntil(() => printed.ToString().Contains("Game.PrepareLoad"), 20));
-            string lua = printed.ToString();
+            Assert.True(game.RunUntil(() => game.LogText.Contains("Game.PrepareLoad"), 20));
+            string lua = game.LogText;
             int start = lua.IndexOf("Game.Start"), show = lua.IndexOf("Game.ShowLoad");
             Assert.True(start >= 0 && start < show && show < lua.IndexOf("Game.PrepareLoad"));
             Assert.True(AppConst.LuaOK);
@@ -86,10 +75,9 @@ public class LuaTests
     [Fact]
     public void LuaCallsCarryArgumentsToGameManagerAndMainReachesLua()
     {
-        using (Printed printed = new Printed())
         using (Game game = Boot())
         {
-            Assert.True(game.RunUntil(() => printed.ToString().Contains("Game.PrepareLoad"), 20));
+            Assert.True(game.RunUntil(() => game.LogText.Contains("Game.PrepareLoad"), 20));
             LuaManager lua = AppFacade.Instance.GetManager<LuaManager>("LuaManager");
 
             LuaException missing = Assert.Throws<LuaException>(() => lua.DoFile("Logic/Missing"));
@@ -110,7 +98,7 @@ public class LuaTests
 
             EngineHost.QueueKey(KeyCode.Escape);
             game.RunUntil(() => EngineHost.QuitRequested, 2);
-            Assert.Contains("Game.QuitGame", printed.ToString());
+            Assert.Contains("Game.QuitGame", game.LogText);
             Assert.True(EngineHost.QuitRequested);
         }
     }

@@ -111,26 +111,16 @@ public class NetworkTests
     {
         using (Game game = new Game())
         {
-            TextWriter console = Console.Out;
-            StringWriter printed = new StringWriter(); // Lua's print writes to the console
-            Console.SetOut(printed);
-            try
-            {
-                LuaManager lua = AppFacade.Instance.AddManager<LuaManager>("LuaManager");
-                AppFacade.Instance.AddManager<NetworkManager>("NetworkManager");
-                NetworkManager.AddEvent(101, "first");
-                NetworkManager.AddEvent(102, "second");
-                game.RunUntil(() => false, 0.5f);
-                Assert.DoesNotContain("Network.OnSocket", printed.ToString());
+            LuaManager lua = AppFacade.Instance.AddManager<LuaManager>("LuaManager");
+            AppFacade.Instance.AddManager<NetworkManager>("NetworkManager");
+            NetworkManager.AddEvent(101, "first");
+            NetworkManager.AddEvent(102, "second");
+            game.RunUntil(() => false, 0.5f);
+            Assert.DoesNotContain("Network.OnSocket", game.LogText);
 
-                lua.InitStart(() => lua.DoFile("Logic/Game"));
-                Assert.True(game.RunUntil(() => printed.ToString().Contains("Network.OnSocket 102"), 2));
-                Assert.Contains("Network.OnSocket 101 first\nNetwork.OnSocket 102 second", printed.ToString());
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            lua.InitStart(() => lua.DoFile("Logic/Game"));
+            Assert.True(game.RunUntil(() => game.LogText.Contains("Network.OnSocket 102"), 2));
+            Assert.Contains("Network.OnSocket 101 first\n[Log] Network.OnSocket 102 second", game.LogText);
         }
     }
 }

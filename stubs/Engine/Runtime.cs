@@ -90,6 +90,9 @@ namespace UnityEngine
         public static string Root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
         static readonly string[] exts = { ".txt", ".bytes", ".json", ".lua" };
 
+        // MoonSharp looks for its scripts here when it sees an assembly named UnityEngine.
+        public static Object[] LoadAll(string path, Type type) { return new Object[0]; }
+
         public static Object Load(string path)
         {
             foreach (var ext in exts)

@@ -17,8 +17,8 @@ namespace LuaInterface
     public static class Debugger
     {
         public static bool useLog = true;
-        public static void Log(object msg) { if (useLog) Console.WriteLine(msg); }
-        public static void LogError(object msg) { if (useLog) Console.Error.WriteLine(msg); }
+        public static void Log(object msg) { if (useLog) UnityEngine.Debug.Log(msg); }
+        public static void LogError(object msg) { if (useLog) UnityEngine.Debug.LogError(msg); }
     }
 
     // Conversions shared by every state: C# objects go to Lua as userdata.
@@ -75,7 +75,7 @@ namespace LuaInterface
         {
             LuaConvert.Init();
             Script = new Script(CoreModules.Preset_Complete);
-            Script.Options.DebugPrint = s => Console.WriteLine(s);
+            Script.Options.DebugPrint = s => Debugger.Log(s);
             Script.Options.ScriptLoader = new FileSystemScriptLoader { IgnoreLuaPathGlobal = true, ModulePaths = new string[0] };
         }
 
