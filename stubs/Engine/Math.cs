@@ -91,7 +91,7 @@ namespace UnityEngine
         static float Deg(double r)
         {
             double d = r * 180.0 / Math.PI % 360.0;
-            if (d < 0) d += 360;
+            if (d <= 0) d += 360;
             return Math.Abs(d - 360) < 1e-4 ? 0 : (float)d;
         }
 
