@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
 using LuaFramework;
@@ -92,7 +91,7 @@ public sealed class Game : IDisposable
     /// <summary>files.txt line for a text, as the package and the CDN list it.</summary>
     public static string Entry(string name, string text)
     {
-        string md5 = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text))).ToLower();
+        string md5 = Util.md5(text);
         return name + "|" + md5 + "|" + Encoding.UTF8.GetByteCount(text);
     }
 

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 using ICSharpCode.SharpZipLib.Zip;
 using LuaFramework;
@@ -128,7 +127,7 @@ public class ResourceTests
 
     static string Renamed(string name)
     {
-        string md5 = System.Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(name + "dat"))).ToLower();
+        string md5 = Util.md5(name + "dat");
         return (name.Contains("/") ? name.Split('/')[0] + "/" : "") + md5 + ".dat";
     }
 
