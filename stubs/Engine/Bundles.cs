@@ -33,7 +33,6 @@ namespace UnityEngine
             if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
             return Parse(File.ReadAllBytes(path), Path.GetFileName(path));
         }
-        public static AssetBundle LoadFromMemory(byte[] binary) { return Parse(binary, ""); }
 
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
         public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
@@ -44,8 +43,6 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(a.Value) && Matches(a.Key, name)) return a.Value;
             return null;
         }
-        public Object[] LoadAllAssets() { return unloaded ? new Object[0] : assets.Select(a => a.Value).ToArray(); }
-        public string[] GetAllAssetNames() { return assets.Select(a => a.Key.ToLowerInvariant()).ToArray(); }
         public bool Contains(string name) { return !unloaded && assets.Any(a => Matches(a.Key, name)); }
 
         public void Unload(bool unloadAllLoadedObjects)
@@ -188,7 +185,6 @@ namespace UnityEngine
             foreach (var b in new[] { bundle }.Concat(direct)) if (!bundles.Contains(b)) bundles.Add(b);
         }
 
-        public string[] GetAllAssetBundles() { return bundles.ToArray(); }
         public string[] GetDirectDependencies(string assetBundleName)
         {
             return deps.TryGetValue(assetBundleName, out var d) ? (string[])d.Clone() : new string[0];

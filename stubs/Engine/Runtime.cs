@@ -10,12 +10,10 @@ namespace UnityEngine
         public static bool isDebugBuild { get; set; } = true;
         public static void Log(object message) { EngineHost.AddLog("[Log] ", message); }
         public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { EngineHost.AddLog("[Warning] ", message); }
         public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { EngineHost.AddLog("[Error] ", message); }
         public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception exception) { EngineHost.AddLog("[Error] ", exception); }
         public static void LogException(Exception exception, Object context) { LogException(exception); }
     }
@@ -25,10 +23,6 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static int frameCount { get; internal set; }
-        public static float unscaledTime { get { return time; } }
-        public static float unscaledDeltaTime { get { return deltaTime; } }
-        public static float timeSinceLevelLoad { get { return time; } }
-        public static float realtimeSinceStartup { get { return (float)EngineHost.clock.Elapsed.TotalSeconds; } }
     }
 
     public enum RuntimePlatform
@@ -74,12 +68,8 @@ namespace UnityEngine
         static void Set(string key, object v) { lock (values) values[key] = v; }
         public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
         public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
-        public static float GetFloat(string key, float defaultValue = 0f) { return Get(key, defaultValue); }
         public static void SetString(string key, string value) { Set(key, value); }
         public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
-        public static bool HasKey(string key) { lock (values) return values.ContainsKey(key); }
-        public static void DeleteKey(string key) { lock (values) values.Remove(key); }
         public static void DeleteAll() { lock (values) values.Clear(); }
         public static void Save() { }
     }
