@@ -226,6 +226,22 @@ public class AssetTests
         Assert.True(game.RunUntil(() => lua["ended"] != null, 3));
     }
 
+    [Theory]
+    [InlineData("asset UVAniHHRDAdd\n", true)]
+    [InlineData("asset Other\n", false)]
+    public void TestUIAttackAddsTheEffectOrNothingWhenItIsMissing(string bundle, bool added)
+    {
+        using Game game = new Game();
+        game.Write("data/zworld/StreamingAssets", "dep effect/commonresources.unity3d\n");
+        game.Write("data/zworld/effect/commonresources.unity3d", bundle);
+        game.Start("TestUI");
+        EngineHost.Step();
+        Host.Click("attack");
+        game.RunUntil(() => false, 0.3f);
+        Assert.Equal(added, EngineHost.Screen().Contains("TestUI/UVAniHHRDAdd"));
+        Assert.DoesNotContain(EngineHost.Log, l => l.StartsWith("[Error]"));
+    }
+
     [Fact]
     public void LoadManagerSharesUnitsAndCompletesEachTask()
     {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using LuaFramework;
 using UnityEngine;
 using Xunit;
@@ -41,6 +42,21 @@ public class BootTests
             Assert.True(game.Shows("正在检查"));
             Assert.Equal("9", AppConst.resVer);
             Assert.False(game.Logged("加载version"));
+        }
+    }
+
+    [Fact]
+    public void AndroidChannelFromMetaDataStartsAgainstItsAddresses()
+    {
+        using (Game game = Boot("{}"))
+        {
+            string host = "http://127.0.0.1:" + game.Server.HttpPort;
+            Application.platform = RuntimePlatform.Android;
+            AndroidJavaObject.MetaData = new Dictionary<string, string> { { "apptype", "4" }, { "address", host }, { "web", host + "/" } };
+            Assert.True(game.RunUntil(() => game.Logged("appsflyer event：ag_lua_start")));
+            Assert.Equal(4, AppConst.socketType);
+            Assert.Equal(host, AppConst.HttpAddress);
+            Assert.True(game.Logged(host + "/StreamingAssets/files.txt"));
         }
     }
 

@@ -52,8 +52,8 @@ namespace LuaFramework
             }
             AssetBundleInfo info = LoadAssetBundle(key);
             UObject obj = info == null ? null : info.m_AssetBundle.LoadAsset(assetName);
-            if (obj == null) Release(key, false);   //没找到资源，不保留引用
             if (func != null) func(obj == null ? new UObject[0] : new UObject[] { obj });
+            if (obj == null) Release(key, false);   //没找到资源，回调后不保留引用
         }
 
         /// <summary>

@@ -5,6 +5,7 @@
 //                               new com.x.Y(1, a)                          a constructed object (then named com.x.Y#N)
 // Call<string> answers "method(args)", Call<AndroidJavaObject> a new object AndroidJavaObject#N, other types default.
 // GetStatic<AndroidJavaObject>("currentActivity") gives one shared object per class; other statics are default unless set.
+// With MetaData set, a "metaData" field reads as a bundle whose getInt/getString answer from it (absent: 0 or null).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,6 +20,9 @@ namespace UnityEngine
         static readonly Dictionary<string, Dictionary<string, object>> statics = new Dictionary<string, Dictionary<string, object>>();
         static int count;
 
+        /// <summary>The app's manifest meta-data, key to value, as the host gives it; null for none.</summary>
+        public static Dictionary<string, string> MetaData;
+
         readonly Dictionary<string, object> fields = new Dictionary<string, object>();
         readonly string className, label;
 
@@ -26,7 +30,7 @@ namespace UnityEngine
         public static IReadOnlyList<string> Calls { get { lock (calls) return calls.ToArray(); } }
         public static void ClearCalls()
         {
-            lock (calls) { calls.Clear(); statics.Clear(); count = 0; }
+            lock (calls) { calls.Clear(); statics.Clear(); count = 0; MetaData = null; }
         }
 
         public AndroidJavaObject(string className, params object[] args)
@@ -47,6 +51,12 @@ namespace UnityEngine
         public T Call<T>(string methodName, params object[] args)
         {
             Call(methodName, args);
+            if (className == "android.os.Bundle")
+            {
+                string meta = null;
+                if (MetaData != null) MetaData.TryGetValue((string)args[0], out meta);
+                return (T)(methodName == "getInt" ? (int.TryParse(meta, out int n) ? n : 0) : (object)meta);
+            }
             if (typeof(T) == typeof(string)) return (T)(object)(methodName + "(" + Format(args) + ")");
             if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject("AndroidJavaObject", "AndroidJavaObject#" + Next());
             return default(T);
@@ -56,6 +66,7 @@ namespace UnityEngine
 
         public T Get<T>(string fieldName)
         {
+            if (fieldName == "metaData" && MetaData != null) return (T)(object)new AndroidJavaObject("android.os.Bundle", "metaData");
             lock (fields) return fields.TryGetValue(fieldName, out var v) && v is T t ? t : default(T);
         }
         public void Set<T>(string fieldName, T val)

@@ -47,6 +47,16 @@ public static class Host
         Application.version = Get("version", "1.0.0");
         Application.identifier = "com.zworld.game";
         Application.isEditor = Get("editor", "false") == "true";
+        if (opt.ContainsKey("meta"))
+        {
+            // the manifest's meta-data: "key=value;key=value"
+            AndroidJavaObject.MetaData = new Dictionary<string, string>();
+            foreach (string pair in opt["meta"].Split(';'))
+            {
+                string[] kv = pair.Split(new[] { '=' }, 2);
+                AndroidJavaObject.MetaData[kv[0]] = kv.Length > 1 ? kv[1] : "";
+            }
+        }
         string net = Get("network", "wifi");
         Application.internetReachability = net == "none" ? NetworkReachability.NotReachable
             : net == "carrier" ? NetworkReachability.ReachableViaCarrierDataNetwork : NetworkReachability.ReachableViaLocalAreaNetwork;
