@@ -59,11 +59,10 @@ public class AssetTests
     public void LoadPrefabLoadsItsDependencyAndCallsBackOnALaterFrame()
     {
         using Game game = Scene();
-        Object[] got = null;
-        Res.LoadPrefab("Effect1", "Effect1", objs => got = objs);
-        Assert.Null(got);
-        Assert.True(game.RunUntil(() => got != null));
-        Assert.Equal("Effect1", Assert.IsType<GameObject>(Assert.Single(got)).name);
+        game.Lua("ResourceManager:LoadPrefab('Effect1', 'Effect1', function(objs) got = objs end)");
+        Assert.Null(game.Lua("return got")[0]);
+        Assert.True(game.RunUntil(() => game.Lua("return got")[0] != null));
+        Assert.Equal("Effect1", Assert.IsType<GameObject>(Assert.Single((Object[])game.Lua("return got")[0])).name);
         Assert.Equal(1, Res.GetLoadedAssetBundle("common.unity3d").m_ReferencedCount);
         Assert.Equal(1, Res.GetLoadedAssetBundle("effect1").m_ReferencedCount);
     }
@@ -208,22 +207,21 @@ public class AssetTests
     public void UIEffectUnderTheForwardLayerTellsLuaWhenItsRunEnds()
     {
         using Game game = Scene();
-        LuaState lua = Lua("ui = {} function On(gos, t) made = gos[0]; same = t == ui end function ui:Ended() if self == ui then ended = true end end");
         GameObject forward = BattleManager.ForwardParent.gameObject;
         forward.layer = LayerMask.NameToLayer("Forward");
         Util.CanvasHeight = 1500;
-        Effects.CreateUIEffect("UVEffect", forward, lua.GetFunction("On"), lua.GetTable("ui"));
-        Assert.True(game.RunUntil(() => lua["made"] != null));
-        GameObject fx = (GameObject)lua["made"];
-        Assert.Equal(true, lua["same"]);
+        game.Lua("ui = {} function ui:Ended() if self == ui then ended = true end end "
+            + "EffectManager:CreateUIEffect('UVEffect', ..., function(gos, t) made = gos[0] same = t == ui "
+            + "BaseUVControl.New(made:GetComponentInChildren(typeof(UVTextureAnimator)), ui.Ended, t) end, ui)", forward);
+        Assert.True(game.RunUntil(() => game.Lua("return made")[0] != null));
+        GameObject fx = (GameObject)game.Lua("return made")[0];
+        Assert.Equal(true, game.Lua("return same")[0]);
         Assert.Same(forward.transform, fx.transform.parent);
         Transform quad = fx.transform.Find("Quad");
         Assert.Equal(LayerMask.NameToLayer("Forward"), quad.gameObject.layer);
         Assert.Equal(4, quad.GetComponent<ParticleSystemRenderer>().sortingOrder);
         Assert.Equal(0.5f, quad.GetComponent<ParticleSystem>().main.startSize.constant);
-
-        new BaseUVControl(quad.GetComponent<UVTextureAnimator>(), lua.GetFunction("ui.Ended"), lua.GetTable("ui"));
-        Assert.True(game.RunUntil(() => lua["ended"] != null, 3));
+        Assert.True(game.RunUntil(() => game.Lua("return ended")[0] != null, 3));
     }
 
     [Theory]
@@ -246,15 +244,12 @@ public class AssetTests
     public void LoadManagerSharesUnitsAndCompletesEachTask()
     {
         using Game game = Scene();
-        LoadManager loader = Get<LoadManager>();
-        string prefab = null;
-        int effectDone = 0;
-        LoadTask bag = null;
-        bag = loader.Load("bag", () => prefab = bag.units.Last().getPrefab("BagPanel").name);
-        LoadTask fx = loader.Load("effect1", () => effectDone++);
+        object[] tasks = game.Lua("bag = LoadManager:Load('bag', function() prefab = bag.units[bag.units.Count - 1]:getPrefab('BagPanel').name end) "
+            + "return bag, LoadManager:Load('effect1', function() done = (done or 0) + 1 end)");
+        LoadTask bag = (LoadTask)tasks[0], fx = (LoadTask)tasks[1];
         Assert.Same(bag.units[0], fx.units[0]);
-        Assert.True(game.RunUntil(() => prefab != null && effectDone == 1));
-        Assert.Equal("BagPanel", prefab);
+        Assert.True(game.RunUntil(() => game.Lua("return prefab and done")[0] != null));
+        Assert.Equal(new object[] { "BagPanel", 1.0 }, game.Lua("return prefab, done"));
         Assert.All(bag.units.Concat(fx.units), u => Assert.Null(u.GetAssetBundle()));
     }
 

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text;
 using UnityEngine;
 using LuaFramework;
+using LuaInterface;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -105,6 +106,21 @@ public sealed class Game : IDisposable
             list.Append(Entry(nameAndText[i], nameAndText[i + 1])).Append('\n');
         }
         Write(folder + "/files.txt", list.ToString());
+    }
+
+    LuaManager lua;
+
+    /// <summary>Runs a chunk in the game's Lua: the project's LuaManager with Logic/Game, started on the first
+    /// call with the managers added so far. The arguments are the chunk's "...".</summary>
+    public object[] Lua(string chunk, params object[] args)
+    {
+        if (lua == null)
+        {
+            lua = AppFacade.Instance.AddManager<LuaManager>("LuaManager");
+            lua.InitStart(null);
+            lua.DoFile("Logic/Game");
+        }
+        return ((LuaFunction)lua.CallFunction("load", chunk)[0]).Call(args);
     }
 
     public void Start(string scene = "Main")

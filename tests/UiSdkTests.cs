@@ -19,7 +19,6 @@ public class UiSdkTests : IDisposable
     const string Login = "{\"cmd\":\"LOGIN\",\"orderId\":\"GPA.3\"}";
 
     static GameObject Make(string name) { GameObject go = new GameObject(name); EngineHost.Step(); return go; }
-    static LuaState Lua(string code) { LuaState lua = new LuaState(); lua.DoString(code); return lua; }
     void Run(float seconds) => game.RunUntil(() => false, seconds);
     static void Press(GameObject go, EventTriggerType type) => EngineHost.SendPointer(go, type);
     static void Send(string method, string msg) => GameObject.Find("GameManager").SendMessage(method, msg);
@@ -27,27 +26,23 @@ public class UiSdkTests : IDisposable
     static string Device(int from = 0) =>
         string.Join("|", AndroidJavaObject.Calls.Skip(from)).Replace("currentActivity.", "").Replace("AndroidJavaObject#", "#");
 
-    // The project's LuaManager with Logic/Game; Got() lists what reached ReceiveMsg and OnSocket
-    static LuaManager StartLua()
+    // The game's Lua with GameManager and NetworkManager; Got() lists what reached ReceiveMsg and OnSocket
+    void StartLua()
     {
         AppFacade.Instance.AddManager<GameManager>("GameManager");
         AppFacade.Instance.AddManager<NetworkManager>("NetworkManager");
-        LuaManager lua = AppFacade.Instance.AddManager<LuaManager>("LuaManager");
-        lua.InitStart(null);
-        lua.DoFile("Logic/Game");
-        ((LuaFunction)lua.CallFunction("load", "g = {} function AndroidManager.ReceiveMsg(m) g[#g+1] = m end "
-            + "function Network.OnSocket(i, d) g[#g+1] = i .. ' ' .. d end function Got() return table.concat(g, '|') end")[0]).Call();
-        return lua;
+        game.Lua("g = {} function AndroidManager.ReceiveMsg(m) g[#g+1] = m end "
+            + "function Network.OnSocket(i, d) g[#g+1] = i .. ' ' .. d end function Got() return table.concat(g, '|') end");
     }
-    static string Got(LuaManager lua) => (string)lua.CallFunction("Got")[0];
+    string Got() => (string)game.Lua("return Got()")[0];
 
     [Theory]
     [InlineData(1, 0.5f, false, 0.45f, 0.8f)]
     [InlineData(2, 0f, true, 0.95f, 1.3f)]   // 0 s taken as 1 s; doKill destroys
     public void FadeRunsOverTheTimeAsked(int type, float time, bool doKill, float min, float max)
     {
-        CanvasGroupEffect fx = Make("fade").AddComponent<CanvasGroupEffect>();
-        fx.OpenAlphaEffect(type, time, doKill);
+        CanvasGroupEffect fx = (CanvasGroupEffect)game.Lua("local go, type, time, kill = ... "
+            + "local fx = go:AddComponent(typeof(CanvasGroupEffect)) fx:OpenAlphaEffect(type, time, kill) return fx", Make("fade"), type, time, doKill)[0];
         float t0 = Time.time, end = type == 1 ? 1 : 0;
         Assert.Equal(1 - end, fx.canvasGroup.alpha);
         Assert.True(game.RunUntil(() => fx.canvasGroup.alpha == end, 3));
@@ -61,7 +56,7 @@ public class UiSdkTests : IDisposable
     public void PressShrinksByPowerMaxAndReleaseSpringsBack()
     {
         GameObject go = Make("btn");
-        go.AddComponent<ElasticButton>().PowerMax = 40;
+        game.Lua("(...):AddComponent(typeof(ElasticButton)).PowerMax = 40", go);
         EngineHost.Step();
         Press(go, PointerDown);
         Run(0.4f);
@@ -80,48 +75,46 @@ public class UiSdkTests : IDisposable
         go.SetActive(false);
         CustomImage ci = go.AddComponent<CustomImage>();
         ci.stateList = new[] { "on", "off" }.Select((s, i) => new CustomImage.ImageState { state = s, sprite = sp[i] }).ToArray();
-        ci.state = "off";
+        game.Lua("(...).state = 'off'", ci);
         go.SetActive(true);
         Image img = go.GetComponent<Image>();
         Assert.Same(sp[1], img.sprite);
-        ci.state = "on";
-        ci.state = "none";
+        game.Lua("local ci = ... ci.state = 'on' ci.state = 'none'", ci);
         Assert.Same(sp[0], img.sprite);
-        ci.enabled = false;
+        game.Lua("(...).enabled = false", ci);
         Assert.False(img.enabled);
-        ci.enabled = true;
+        game.Lua("(...).enabled = true", ci);
         Assert.True(img.enabled);
     }
 
     [Fact]
     public void PointerEventCallsLuaWithEventAndObject()
     {
-        LuaState lua = Lua(Counter);
+        game.Lua(Counter);
         GameObject go = Make("btn");
-        go.AddComponent<EventTriggerBehaviour>().AddEventTriggerHandler(PointerClick, lua.GetFunction("f"));
-        Press(go, PointerUp);
-        Press(go, PointerClick);
-        Assert.Equal(new object[] { 1.0, "btn", "btn" }, new[] { lua["n"], lua["who"], lua["by"] });
+        game.Lua("(...):AddComponent(typeof(EventTriggerBehaviour)):AddEventTriggerHandler(EventTriggerType.PointerClick, f)", go);
+        Host.Click("btn");
+        Assert.Equal(new object[] { 1.0, "btn", "btn" }, game.Lua("return n, who, by"));
     }
 
     [Fact]
     public void QuickPointerDownIsDroppedAndOldFunctionsAreDisposed()
     {
-        LuaState lua = Lua(Counter);
-        LuaFunction f = lua.GetFunction("f"), g = lua.GetFunction("g");
+        object[] fg = game.Lua(Counter + " return f, g");
+        LuaFunction f = (LuaFunction)fg[0], g = (LuaFunction)fg[1];
         GameObject go = Make("btn");
-        EventTriggerBehaviour etb = go.AddComponent<EventTriggerBehaviour>();
-        etb.AddEventTriggerHandler(PointerDown, f);
-        etb.AddEventTriggerHandler(PointerClick, lua.GetFunction("g"));
+        EventTriggerBehaviour etb = (EventTriggerBehaviour)game.Lua("local etb = (...):AddComponent(typeof(EventTriggerBehaviour)) "
+            + "etb:AddEventTriggerHandler(EventTriggerType.PointerClick, g) return etb", go)[0];
+        etb.AddEventTriggerHandler(PointerDown, f);   // from C#, to see f disposed when replaced
         foreach (EventTriggerType t in new[] { PointerDown, PointerDown, PointerClick, PointerClick }) Press(go, t);
-        Assert.Equal(new object[] { 1.0, 2.0 }, new[] { lua["n"], lua["m"] });
+        Assert.Equal(new object[] { 1.0, 2.0 }, game.Lua("return n, m"));
         Run(AppConst.clickInterval + 0.05f);
         Press(go, PointerDown);
         etb.AddEventTriggerHandler(PointerDown, g);
         Assert.Throws<LuaException>(() => f.Call());
         Run(AppConst.clickInterval + 0.05f);
         Press(go, PointerDown);
-        Assert.Equal(new object[] { 2.0, 3.0 }, new[] { lua["n"], lua["m"] });
+        Assert.Equal(new object[] { 2.0, 3.0 }, game.Lua("return n, m"));
         etb.RemoveEventTriggerHandler(PointerDown);
         Assert.Throws<LuaException>(() => g.Call());
     }
@@ -138,9 +131,8 @@ public class UiSdkTests : IDisposable
     {
         AppConst.socketType = socketType;
         Application.platform = Enum.Parse<RuntimePlatform>(platform);
-        AppsFlyerManager af = Make("AppsFlyerManager").AddComponent<AppsFlyerManager>();
-        af.TrackEvent("lv", "{\"lv\": 12, \"job\": \"mage\"}");
-        af.TrackEvent("login");
+        Make("AppsFlyerManager").AddComponent<AppsFlyerManager>();
+        game.Lua("AppsFlyerManager.Instance:TrackEvent('lv', '{\"lv\": 12, \"job\": \"mage\"}') AppsFlyerManager.Instance:TrackEvent('login')");
         SDKManager.InitSDK();
         Assert.Equal(tracks ? "init YOUR_APPSFLYER_DEV_KEY|trackRichEvent lv {\"lv\":\"12\",\"job\":\"mage\"}|trackRichEvent login {}" : "",
             string.Join("|", AppsFlyer.Calls.Where(c => c.StartsWith("init") || c.StartsWith("track"))));
@@ -154,10 +146,8 @@ public class UiSdkTests : IDisposable
     public void FacebookLoginAnswersLuaWithItsStatus(bool cancelled, string raw, int status, string result)
     {
         FB.LogOut();
-        LuaState lua = Lua("function back(s, r) st, res = s, r end");
         FB.SetNextResult(null, cancelled, raw);
-        FBManager.Login(lua.GetFunction("back"));
-        Assert.Equal(new object[] { (double)status, result }, new[] { lua["st"], lua["res"] });
+        Assert.Equal(new object[] { (double)status, result }, game.Lua("FBManager.Login(function(s, r) st, res = s, r end) return st, res"));
         Assert.Equal(status == 1, FBManager.IsLoggedIn());
         if (status == 1) Assert.Contains("\"access_token\":\"t9\"", FBManager.GetLoginResult());
     }
@@ -165,44 +155,35 @@ public class UiSdkTests : IDisposable
     [Fact]
     public void FacebookLoginErrorRetriesUntilTheFifthError()
     {
-        LuaState lua = Lua("n = 0 function back(s, r) n = n + 1 st = s end");
+        game.Lua("n = 0 function back(s, r) n = n + 1 st = s end");
         for (int i = 1; i <= 5; i++)
         {
             FB.SetNextResult("down", false, "");
-            FBManager.Login(lua.GetFunction("back"));
-            Assert.Equal((double)Math.Min(i, 4), lua["n"]);   // the retry answers; the 5th error stops
+            Assert.Equal((double)Math.Min(i, 4), game.Lua("FBManager.Login(back) return n")[0]);   // the retry answers; the 5th error stops
         }
-        Assert.Equal(-1.0, lua["st"]);
+        Assert.Equal(-1.0, game.Lua("return st")[0]);
         Assert.True(game.Logged("222:down"));
     }
 
     [Theory]
-    [InlineData("ShareLink", null, false, "{}", "Success")]
-    [InlineData("FeedShare", null, true, "", "Cancelled")]
-    [InlineData("GetAppLink", null, false, "", "Empty")]
-    [InlineData("Init", null, false, null, "up")]
-    [InlineData("PlayerData", null, false, "{\"n\":1}", "{\"n\":1}")]
+    [InlineData("FBManager.ShareLink('http://a/', 't', 'd', '', back)", null, false, "{}", "Success")]
+    [InlineData("FBManager.FeedShare('', 'http://a/', 'n', 'c', 'd', '', '', back)", null, true, "", "Cancelled")]
+    [InlineData("FBManager.GetAppLink(back)", null, false, "", "Empty")]
+    [InlineData("FBManager.Init(back)", null, false, null, "up")]
+    [InlineData("FBManager.CallFBPlayerData() back(FBManager.PlayerData)", null, false, "{\"n\":1}", "{\"n\":1}")]
     public void FacebookCallsAnswerLua(string call, string error, bool cancelled, string raw, string answer)
     {
-        LuaState lua = Lua("function back(msg) got = msg or 'up' end");
-        LuaFunction back = lua.GetFunction("back");
         if (raw != null) FB.SetNextResult(error, cancelled, raw);
-        if (call == "ShareLink") FBManager.ShareLink("http://a/", "t", "d", "", back);
-        else if (call == "FeedShare") FBManager.FeedShare("", "http://a/", "n", "c", "d", "", "", back);
-        else if (call == "GetAppLink") FBManager.GetAppLink(back);
-        else if (call == "Init") FBManager.Init(back);
-        else { FBManager.CallFBPlayerData(); back.Call(FBManager.PlayerData); }
-        Assert.Equal(answer, lua["got"]);
+        Assert.Equal(answer, game.Lua("function back(msg) got = msg or 'up' end " + call + " return got")[0]);
     }
 
     [Fact]
     public void HeyzapRewardsOnlyTheTwoNetworkEventPairs()
     {
-        LuaState lua = Lua("n = 0 function reward() n = n + 1 end");
-        HeyzapAdsManager.luaFun = lua.GetFunction("reward");
+        game.Lua("n = 0 HeyzapAdsManager.luaFun = function() n = n + 1 end");
         foreach (string p in "facebook logging_impression|unityads incentivized_result_complete|facebook incentivized_result_complete|unityads logging_impression".Split('|'))
             HeyzapAdsManager.Callback(p.Split(' ')[0], p.Split(' ')[1]);
-        Assert.Equal(2.0, lua["n"]);
+        Assert.Equal(2.0, game.Lua("return n")[0]);
     }
 
     [Theory]
@@ -229,25 +210,24 @@ public class UiSdkTests : IDisposable
     [Fact]
     public void HuaweiPayAndOtherBridgesCallTheActivity()
     {
-        string key = null;
-        foreach ((Action call, string record) in new (Action, string)[] {
-            (() => key = HuaweiManager.CreatePayReq(1.5f, "n", "d", "e"), "createPayReq(1.5, n, d)|GetStringForSign(#1)|rsaSign(#1)|#1.extReserved = e"),
-            (() => HuaweiManager.DoPayReq(key, ""), "rsaSign(#1)|#1.sign = rsaSign(#1)|pay(#1)"),
-            (() => HuaweiManager.DoPayReq(key, "k"), "#1.sign = k|pay(#1)"),
-            (() => HuaweiManager.DoPayReq("nope", "k"), ""),
-            (() => HuaweiManager.DoOrderReq(HuaweiManager.CreateOrderReq("r"), "k"), "CreateOrderRequest(r)|GetStringForSign(#2)|#2.sign = k|getPayDetail(#2)"),
-            (() => Assert.Equal("checkPay()", HuaweiManager.CheckPay()), "checkPay()"),
-            (() => HuaweiManager.ReportRoleInfo("s", "10", "A", "G"), "savePlayerInfo(s, A, 10, G)"),
-            (() => MihoutaoManager.DoPayReq("z", "n", "d", "6", "u", "A"), "pay(z, n, d, 6, u, A)"),
-            (() => MihoutaoManager.ReportRoleInfo("u", "10", "A", "z", "Z"), "setRoleData(u, 10, A, Z, z)"),
-            (() => OppoManager.DoPayReq(600, "n", "d", "x"), "pay(600, n, d, x)"),
-            (() => OppoManager.ReportRoleInfo("u", 10, "A", "r", "R"), "sendRoleInfo(u, A, 10, r, R)") })
+        foreach ((string call, string record) in new[] {
+            ("key = HuaweiManager.CreatePayReq(1.5, 'n', 'd', 'e')", "createPayReq(1.5, n, d)|GetStringForSign(#1)|rsaSign(#1)|#1.extReserved = e"),
+            ("HuaweiManager.DoPayReq(key, '')", "rsaSign(#1)|#1.sign = rsaSign(#1)|pay(#1)"),
+            ("HuaweiManager.DoPayReq(key, 'k')", "#1.sign = k|pay(#1)"),
+            ("HuaweiManager.DoPayReq('nope', 'k')", ""),
+            ("HuaweiManager.DoOrderReq(HuaweiManager.CreateOrderReq('r'), 'k')", "CreateOrderRequest(r)|GetStringForSign(#2)|#2.sign = k|getPayDetail(#2)"),
+            ("check = HuaweiManager.CheckPay()", "checkPay()"),
+            ("HuaweiManager.ReportRoleInfo('s', '10', 'A', 'G')", "savePlayerInfo(s, A, 10, G)"),
+            ("MihoutaoManager.DoPayReq('z', 'n', 'd', '6', 'u', 'A')", "pay(z, n, d, 6, u, A)"),
+            ("MihoutaoManager.ReportRoleInfo('u', '10', 'A', 'z', 'Z')", "setRoleData(u, 10, A, Z, z)"),
+            ("OppoManager.DoPayReq(600, 'n', 'd', 'x')", "pay(600, n, d, x)"),
+            ("OppoManager.ReportRoleInfo('u', 10, 'A', 'r', 'R')", "sendRoleInfo(u, A, 10, r, R)") })
         {
             int from = AndroidJavaObject.Calls.Count;
-            call();
+            game.Lua(call);
             Assert.Equal(record, Device(from));
         }
-        Assert.Equal("GetStringForSign(AndroidJavaObject#1)", key);
+        Assert.Equal(new object[] { "GetStringForSign(AndroidJavaObject#1)", "checkPay()" }, game.Lua("return key, check"));
     }
 
     [Theory]
@@ -257,24 +237,24 @@ public class UiSdkTests : IDisposable
     [InlineData("UCCallbackMessage", "OnUCMessage", Verify, "")]
     public void DeviceMessagesReachLuaAndVerifiedOrdersAreSavedOnce(string target, string method, string messages, string saved)
     {
-        LuaManager lua = StartLua();
+        StartLua();
         Make("UCCallbackMessage").AddComponent<UCCallbackMessage>();
         foreach (string msg in messages.Split('|')) GameObject.Find(target).SendMessage(method, msg);
-        Assert.Equal(messages, Got(lua));
+        Assert.Equal(messages, Got());
         Assert.Equal(saved, PlayerPrefs.GetString("GoogleOrder"));
     }
 
     [Fact]
     public void DeviceJsonAndPaidBuyReachLuaAndAndroidMessageShows()
     {
-        LuaManager lua = StartLua();
+        StartLua();
         Send("AndroidJsonData", "{\"event\":1234,\"ok\":1}");
-        FBManager.BuyProduct("g", "x");   // the stand-in answers unpaid
+        game.Lua("FBManager.BuyProduct('g', 'x')");   // the stand-in answers unpaid
         FB.SetNextResult(null, false, "{}");
-        FBManager.BuyProduct("g", "x");
+        game.Lua("FBManager.BuyProduct('g', 'x')");
         Send("AndroidMessage", "hi");
-        Assert.True(game.RunUntil(() => Got(lua).Contains("20000006"), 2));
-        Assert.Equal("1234 {\"event\":1234,\"ok\":1}|20000006 {}", Got(lua));
+        Assert.True(game.RunUntil(() => Got().Contains("20000006"), 2));
+        Assert.Equal("1234 {\"event\":1234,\"ok\":1}|20000006 {}", Got());
         Assert.Contains("GUI: hi\n", EngineHost.Screen());
     }
 

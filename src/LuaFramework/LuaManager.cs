@@ -22,9 +22,13 @@ namespace LuaFramework
             lua = new LuaState();
             lua.AddSearchPath(LuaRoot);
             lua.Start();
-            lua["Util"] = typeof(Util);
-            lua["AppConst"] = typeof(AppConst);
+            //项目的类和Lua要用到的引擎类型，按类名注册
+            foreach (Type t in typeof(LuaManager).Assembly.GetExportedTypes())
+            {
+                if (!t.IsNested && !t.ContainsGenericParameters) lua[t.Name] = t;
+            }
             lua["Application"] = typeof(Application);
+            lua["EventTriggerType"] = typeof(UnityEngine.EventSystems.EventTriggerType);
             foreach (KeyValuePair<string, object> item in facade.Managers)
             {
                 lua[item.Key] = item.Value;

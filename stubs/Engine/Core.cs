@@ -117,6 +117,10 @@ namespace UnityEngine
             var all = GetComponentsInChildren<T>(includeInactive);
             return all.Length > 0 ? all[0] : default(T);
         }
+        public Component GetComponentInChildren(Type type, bool includeInactive = false)
+        {
+            return Array.Find(GetComponentsInChildren<Component>(includeInactive), type.IsInstanceOfType);
+        }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();

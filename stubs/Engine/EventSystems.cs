@@ -51,7 +51,7 @@ namespace UnityEngine.EventSystems
     }
 
     // Invokes its entries of a type when a pointer event of that type reaches the object (see EngineHost.SendPointer).
-    public class EventTrigger : MonoBehaviour
+    public class EventTrigger : MonoBehaviour, IEventSystemHandler
     {
         public class TriggerEvent : UnityEvent<BaseEventData> { }
         public class Entry

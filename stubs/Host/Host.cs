@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.EventSystems;
 using LuaFramework;
 
 public static class Host
@@ -100,13 +101,20 @@ public static class Host
         return 0;
     }
 
-    /// <summary>A UI Button of that name is pressed; otherwise a GUI button with that label.</summary>
+    /// <summary>An object of that name with pointer handlers (a Button too) is pressed, held a moment, released
+    /// and clicked, as through the EventSystem; otherwise a GUI button with that label is pressed.</summary>
     public static void Click(string label)
     {
         GameObject go = GameObject.Find(label);
-        Button button = go != null ? go.GetComponent<Button>() : null;
-        if (button != null) button.onClick.Invoke();
-        else EngineHost.QueueClick(label);
+        if (go == null || go.GetComponent<IEventSystemHandler>() == null)
+        {
+            EngineHost.QueueClick(label);
+            return;
+        }
+        EngineHost.SendPointer(go, EventTriggerType.PointerDown);
+        EngineHost.Run(0.2f);
+        EngineHost.SendPointer(go, EventTriggerType.PointerUp);
+        EngineHost.SendPointer(go, EventTriggerType.PointerClick);
     }
 
     static GameObject Make(string name, Transform parent, params Type[] components)

@@ -3,8 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using MoonSharp.Interpreter;
 using MoonSharp.Interpreter.Interop;
+using MoonSharp.Interpreter.Interop.BasicDescriptors;
 using MoonSharp.Interpreter.Loaders;
 
 namespace LuaInterface
@@ -24,6 +26,8 @@ namespace LuaInterface
     // Conversions shared by every state: C# objects go to Lua as userdata.
     static class LuaConvert
     {
+        static readonly HashSet<Type> bound = new HashSet<Type>();
+
         static LuaConvert()
         {
             UserData.RegistrationPolicy = InteropRegistrationPolicy.Automatic;
@@ -39,9 +43,41 @@ namespace LuaInterface
         internal static DynValue ToLua(Script s, object o)
         {
             if (o == null) return DynValue.Nil;
-            if (o is Type t) return UserData.CreateStatic(t);
+            if (o is Type t) return UserData.CreateStatic(Bind(t));
             return DynValue.FromObject(s, o);
         }
+
+        // As ToLua's binder: Class.New(...) calls a constructor, and a Lua function becomes the
+        // Action or Action<T> that a parameter of the class asks for.
+        static Type Bind(Type t)
+        {
+            lock (bound)
+            {
+                if (!bound.Add(t)) return t;
+                DispatchingUserDataDescriptor d = UserData.RegisterType(t) as DispatchingUserDataDescriptor;
+                if (d != null && d.HasMember("__new") && !d.HasMember("New")) d.AddMember("New", d.Members.First(m => m.Key == "__new").Value);
+                var cc = Script.GlobalOptions.CustomConverters;
+                foreach (MethodBase m in t.GetMethods().Concat<MethodBase>(t.GetConstructors()))
+                {
+                    foreach (ParameterInfo p in m.GetParameters())
+                    {
+                        Type type = p.ParameterType;
+                        if (type == typeof(Action) || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Action<>))
+                            cc.SetScriptToClrCustomConversion(DataType.Function, type, v => ToAction(type, new LuaFunction(v, v.Function.OwnerScript)));
+                    }
+                }
+                return t;
+            }
+        }
+
+        static Delegate ToAction(Type type, LuaFunction f)
+        {
+            if (type == typeof(Action)) return (Action)(() => f.Call());
+            return (Delegate)typeof(LuaConvert).GetMethod("ToAction1", BindingFlags.NonPublic | BindingFlags.Static)
+                .MakeGenericMethod(type.GetGenericArguments()).Invoke(null, new object[] { f });
+        }
+
+        static Action<T> ToAction1<T>(LuaFunction f) { return a => f.Call(a); }
 
         internal static object ToClr(Script s, DynValue v)
         {
@@ -76,6 +112,7 @@ namespace LuaInterface
             LuaConvert.Init();
             Script = new Script(CoreModules.Preset_Complete);
             Script.Options.DebugPrint = s => Debugger.Log(s);
+            Script.Globals["typeof"] = (Func<DynValue, DynValue>)(c => UserData.Create(c.UserData.Descriptor.Type));
             Script.Options.ScriptLoader = new FileSystemScriptLoader { IgnoreLuaPathGlobal = true, ModulePaths = new string[0] };
         }
 
