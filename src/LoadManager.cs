@@ -30,7 +30,7 @@ public class LoadManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// callback runs once the package and all its dependencies are loaded.
+    /// callback runs once the package and all its dependencies are loaded or have failed.
     /// </summary>
     public LoadTask Load(string abName, Action callback) {
         LoadTask task = new LoadTask(abName, callback);

@@ -35,10 +35,9 @@ public class LoadTask {
     }
     public void Update() {
         bool isSuccess = true;
-        // All units are polled every time; a failed download keeps isDone false forever rather
-        // than ending the task.
+        // All units are polled every time; a failed download ends the task like a loaded one.
         for (int i = 0; i < units.Count; i++) {
-            if (!units[i].IsSuccess()) {
+            if (!units[i].IsSuccess() && !units[i].IsDone()) {
                 isSuccess = false;
             }
         }

@@ -64,8 +64,8 @@ public class TestEffect : MonoBehaviour {
 
 	void OnGUI () {
 
-		if (GUI.Button (new Rect (0, 0, 80, 30), "111")) {
-			// Effect stays null until the load callback runs, so pressing this earlier throws.
+		// Effect stays null until the load callback runs; pressing this earlier does nothing.
+		if (GUI.Button (new Rect (0, 0, 80, 30), "111") && effect != null) {
 			Debug.Log(effect.transform.localRotation.eulerAngles.x+"____"+effect.transform.localRotation.eulerAngles.y+"______"+effect.transform.localRotation.eulerAngles.z);
 		}
 	} 

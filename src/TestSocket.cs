@@ -133,8 +133,8 @@ public class TestSocket : MonoBehaviour {
 	public static string messageStr = string.Empty;
 
 	/// <summary>
-	/// Handles game-server replies; a round counts as passed only when m is 10202 and e serializes
-	/// to the text "null".
+	/// Handles game-server replies; a 10202 reply ends the round, and it counts as passed only when
+	/// e serializes to the text "null".
 	/// </summary>
 	public static void SocketBack(string data){
 		if (Instance == null) {
@@ -150,6 +150,8 @@ public class TestSocket : MonoBehaviour {
 
 		if (c == 10202 && es == "null") {
 			AddMessage ("登录游戏服务器成功");
+		}
+		if (c == 10202) {
 			// Sets a flag instead of calling Next directly, so the next round starts from Update.
 			Instance.roundOver = true;
 		}

@@ -46,9 +46,8 @@ public class TestUI : Manager {
 			GameObject stab = UnityEngine.GameObject.Instantiate(e);
 			stab.name = assetName;
 			stab.transform.localPosition = new Vector3 (0, 0, 1.0f);
-			// Position is set before parenting and SetParent keeps world position by default, so
-			// the final local position may differ from (0,0,1).
-			stab.transform.SetParent(this.transform);
+			// Parenting keeps the local position (0,0,1).
+			stab.transform.SetParent(this.transform, false);
 		});
 
 	}

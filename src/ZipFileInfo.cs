@@ -14,11 +14,12 @@ public class ZipFileInfo
 
     public void Save()
     {
+        FileStream fs = null;
         try
         {
-            // File.Create overwrites any existing file; a missing parent directory makes it throw,
-            // and the catch swallows that.
-            FileStream fs = File.Create(fileName);
+            // File.Create overwrites any existing file. A failed save logs an error and leaves no
+            // partly written file behind.
+            fs = File.Create(fileName);
             fs.Write(data, 0, data.Length);
             if (fs != null)
             {
@@ -29,7 +30,12 @@ public class ZipFileInfo
         }
         catch (System.Exception e)
         {
-
+            if (fs != null)
+            {
+                fs.Dispose();
+                File.Delete(fileName);
+            }
+            UnityEngine.Debug.LogError("ZipFileInfo.Save " + fileName + ":" + e.Message);
         }
     }
 }

@@ -199,6 +199,8 @@ public class AssetTests
         Assert.True(game.RunUntil(() => lua["made"] != null));
         fx = (GameObject)lua["made"];
         Assert.NotNull(Res.GetLoadedAssetBundle("effect1"));
+        game.Lua("EffectManager:ResetSpeed(..., 0.5)", fx);
+        Assert.Equal(0.5f, fx.GetComponentInChildren<ParticleSystem>().main.simulationSpeed);
         Assert.True(game.RunUntil(() => fx == null, 3));
         Assert.Null(Res.GetLoadedAssetBundle("effect1"));
     }
@@ -245,10 +247,11 @@ public class AssetTests
     {
         using Game game = Scene();
         object[] tasks = game.Lua("bag = LoadManager:Load('bag', function() prefab = bag.units[bag.units.Count - 1]:getPrefab('BagPanel').name end) "
+            + "LoadManager:Load('nothere', function() missing = true end) "
             + "return bag, LoadManager:Load('effect1', function() done = (done or 0) + 1 end)");
         LoadTask bag = (LoadTask)tasks[0], fx = (LoadTask)tasks[1];
         Assert.Same(bag.units[0], fx.units[0]);
-        Assert.True(game.RunUntil(() => game.Lua("return prefab and done")[0] != null));
+        Assert.True(game.RunUntil(() => game.Lua("return prefab and done and missing")[0] != null));
         Assert.Equal(new object[] { "BagPanel", 1.0 }, game.Lua("return prefab, done"));
         Assert.All(bag.units.Concat(fx.units), u => Assert.Null(u.GetAssetBundle()));
     }

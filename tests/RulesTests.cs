@@ -73,16 +73,36 @@ public class RulesTests
         }
     }
 
-    [Fact]
-    public void ServerSentCdnListIsUsed()
+    [Theory]
+    [InlineData("http://a http://b http://c http://d", "http://d")]
+    [InlineData("http://a http://b", "http://b")]
+    public void ServerSentCdnListIsUsed(string hosts, string backup)
     {
         using (new Game())
         {
             AppConst.socketType = 1010;
-            AppConst.cdns = new System.Collections.Generic.List<string> { "http://a", "http://b", "http://c", "http://d" };
+            AppConst.cdns = new System.Collections.Generic.List<string>(hosts.Split(' '));
             AppConst.SetCdn();
             Assert.Equal("http://a/assets/Tutu/", AppConst.WebUrl);
-            Assert.Equal("http://d", AppConst.cdnBakHost);
+            Assert.Equal(backup, AppConst.cdnBakHost);
+        }
+    }
+
+    [Fact]
+    public void ManifestWebUrlOutlastsCdnFailuresUntilBeta()
+    {
+        using (new Game())
+        {
+            Application.platform = RuntimePlatform.Android;
+            AndroidJavaObject.MetaData = new System.Collections.Generic.Dictionary<string, string> { { "web", "http://w/assets/x/" } };
+            AppConst.socketType = 4;
+            AppConst.WebUrl = "http://w/assets/x/";
+            AppConst.SetCdn();
+            Assert.True(AppConst.ReGetCdnHost());
+            AppConst.RefreshCdnUrl();
+            Assert.Equal("http://w/assets/x/", AppConst.WebUrl);
+            AppConst.SetBeta();
+            Assert.Equal("http://cdn3.gamestudio.example/assets/GPBeta/", AppConst.WebUrl);
         }
     }
 

@@ -149,19 +149,22 @@ public class UiSdkTests : IDisposable
         FB.SetNextResult(null, cancelled, raw);
         Assert.Equal(new object[] { (double)status, result }, game.Lua("FBManager.Login(function(s, r) st, res = s, r end) return st, res"));
         Assert.Equal(status == 1, FBManager.IsLoggedIn());
-        if (status == 1) Assert.Contains("\"access_token\":\"t9\"", FBManager.GetLoginResult());
+        if (status != 1) return;
+        Assert.Contains("\"access_token\":\"t9\"", FBManager.GetLoginResult());
+        game.Lua("FBManager.GetProducts()");   // the token stays in the app's own folder
+        Assert.Equal("t9", System.IO.File.ReadAllText(Application.persistentDataPath + "/access.txt"));
     }
 
     [Fact]
-    public void FacebookLoginErrorRetriesUntilTheFifthError()
+    public void FacebookLoginErrorRetriesUntilTheFifthErrorAnswersTwo()
     {
         game.Lua("n = 0 function back(s, r) n = n + 1 st = s end");
-        for (int i = 1; i <= 5; i++)
+        for (int i = 1; i <= 6; i++)
         {
             FB.SetNextResult("down", false, "");
-            Assert.Equal((double)Math.Min(i, 4), game.Lua("FBManager.Login(back) return n")[0]);   // the retry answers; the 5th error stops
+            Assert.Equal((double)i, game.Lua("FBManager.Login(back) return n")[0]);   // the retry answers, the 5th error itself
+            Assert.Equal(i == 5 ? 2.0 : -1.0, game.Lua("return st")[0]);
         }
-        Assert.Equal(-1.0, game.Lua("return st")[0]);
         Assert.True(game.Logged("222:down"));
     }
 

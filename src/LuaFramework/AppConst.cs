@@ -57,7 +57,7 @@ namespace LuaFramework
         public static bool LuaOK = false;                           //LuaBinder加载完成
 		public static int GameSpeed = 1;
         public static bool isDebug = false;
-        public static string[] cdnHosts;
+        public static string[] cdnHosts = new string[3];
         public static int cdnIdx;
         public static string TestAddress;
         public static string ExtName = ".unity3d";
@@ -336,8 +336,7 @@ namespace LuaFramework
         {
             string web1 = GetMetaValueString("web");
             // Init has already put a manifest or iOS config "web" value into WebUrl, so the host
-            // list is left untouched. cdnHosts is only created in this method, and SetBeta writes
-            // into it for channels 4, 1011 and 2005.
+            // list is left untouched. SetBeta still writes into it for channels 4, 1011 and 2005.
             if (!string.IsNullOrEmpty(web1))
             {//自定义cdn优先
                 return;
@@ -348,14 +347,14 @@ namespace LuaFramework
                 // The SetWebUrl calls further down then build the URL from the host just picked.
                 WebUrl = string.Empty;
                 cdnHosts = new string[3];
-                // Entries 0 to 3 are read, so a server-sent list needs at least four hosts. The
-                // fourth becomes the backup host.
+                // The fourth server-sent host becomes the backup host; a shorter list repeats
+                // from its start.
                 if (cdns != null && cdns.Count > 0)
                 {
                     cdnHosts[0] = cdns[0];
-                    cdnHosts[1] = cdns[1];
-                    cdnHosts[2] = cdns[2];
-                    cdnBakHost = cdns[3];
+                    cdnHosts[1] = cdns[1 % cdns.Count];
+                    cdnHosts[2] = cdns[2 % cdns.Count];
+                    cdnBakHost = cdns[3 % cdns.Count];
                 }
                 else
                 {
@@ -473,8 +472,7 @@ namespace LuaFramework
 			else if (socketType == 2005)//IOS海外测试
 			{
                 // Refills the list and moves to the next host through ReGetCdnHost. That call also
-                // counts one failure, so fewer retries remain afterwards. The array must already
-                // exist from SetCdn.
+                // counts one failure, so fewer retries remain afterwards.
                 cdnHosts[0] = "http://cdn1.gamestudio.example";
                 cdnHosts[1] = "http://cdn2.gamestudio.example";
                 cdnHosts[2] = "http://cdn3.gamestudio.example";//现用cdn

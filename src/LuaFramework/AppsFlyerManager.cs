@@ -79,10 +79,12 @@ namespace LuaFramework
         public void GetAdvertisingId()
         {
             // Android only; the current activity must define GetAdvertisingId.
-            AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-            AndroidJavaObject currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-            string str = currentActivity.Call<string>("GetAdvertisingId");
-            Util.LogOnScreen(str);
+            using (AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+            using (AndroidJavaObject currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+            {
+                string str = currentActivity.Call<string>("GetAdvertisingId");
+                Util.LogOnScreen(str);
+            }
         }
 
         void MessageFromAndroid(string result)

@@ -358,6 +358,10 @@ namespace LuaFramework
 
         void OnDestroy()
         {
+            for (int i = 0; loadingList != null && i < loadingList.Count; i++)
+            {
+                loadingList[i].Dispose();
+            }
             if (ths != null)
             {
                 for (int i = 0; i < ths.Count; i++)

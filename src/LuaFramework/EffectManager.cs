@@ -130,7 +130,8 @@ namespace LuaFramework
             var particleSystems = go.GetComponentsInChildren<ParticleSystem>();
             for (int i = 0; i < particleSystems.Length; i++)
             {
-                particleSystems[i].Simulate(speed);
+                ParticleSystem.MainModule main = particleSystems[i].main;
+                main.simulationSpeed = speed;
             }
         }
 

@@ -79,7 +79,12 @@ namespace LuaFramework
                 List<string> perms = new List<string>() { "public_profile", "email", "user_friends" };
                 FB.LogInWithReadPermissions(perms, HandleResult);
             } catch(Exception) {
-
+                if (loginBack != null)
+                {
+                    loginBack.Call<int,string>(2, string.Empty);
+                    loginBack.Dispose();
+                    loginBack = null;
+                }
             }
                      
         }
@@ -98,12 +103,15 @@ namespace LuaFramework
             if (!string.IsNullOrEmpty(result.Error))
             {
                 errorTime++;
-                if (errorTime >= 5) { return; }
                 Util.LogOnScreen("222:" + result.Error);
                 status = 2;
-                FB.LogOut();
-                CallFBLogin();
-                return;
+                if (errorTime < 5)
+                {
+                    FB.LogOut();
+                    CallFBLogin();
+                    return;
+                }
+                errorTime = 0;
             }
                 
             else if (result.Cancelled)
@@ -265,7 +273,7 @@ namespace LuaFramework
         }
         public static void GetProducts()
         {
-            String filePath = "c://access.txt";
+            String filePath = Application.persistentDataPath + "/access.txt";
           File.WriteAllText(filePath, AccessToken.CurrentAccessToken.TokenString);
         }
 

@@ -876,7 +876,7 @@ namespace LuaFramework
                 }
                 else
                 {
-                    if (AppConst.version == AppConst.betaVer)
+                    if (Application.version == AppConst.betaVer)
                     {
                         Application.Quit();
                     }

@@ -143,19 +143,20 @@ namespace UnityEngine
 
     public class ParticleSystemRenderer : Renderer { }
 
-    // A played system is alive for `duration` seconds (or while looping) of real time.
+    // A played system is alive for `duration` seconds (or while looping) of real time times simulationSpeed.
     public class ParticleSystem : Component
     {
         float playedAt;
         bool playing, wasActive;
         internal MinMaxCurve startSize = 1f;
+        internal float simulationSpeed = 1f;
 
         public float duration { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
         public MainModule main { get { return new MainModule(this); } }
 
-        public bool isPlaying { get { return playing && (loop || Time.time - playedAt < duration); } }
+        public bool isPlaying { get { return playing && (loop || (Time.time - playedAt) * simulationSpeed < duration); } }
         public bool isStopped { get { return !isPlaying; } }
         public bool IsAlive(bool withChildren = true)
         {
@@ -170,15 +171,6 @@ namespace UnityEngine
         public void Stop(bool withChildren = true)
         {
             foreach (var ps in withChildren ? Children() : new[] { this }) ps.playing = false;
-        }
-        // Fast-forwards the system by t seconds of its run.
-        public void Simulate(float t, bool withChildren = true, bool restart = true)
-        {
-            foreach (var ps in withChildren ? Children() : new[] { this })
-            {
-                ps.playedAt = (restart || !ps.playing ? Time.time : ps.playedAt) - t;
-                ps.playing = true;
-            }
         }
         ParticleSystem[] Children() { return go.GetComponentsInChildren<ParticleSystem>(true); }
 
@@ -199,6 +191,7 @@ namespace UnityEngine
             public float duration { get { return ps.duration; } set { ps.duration = value; } }
             public bool loop { get { return ps.loop; } set { ps.loop = value; } }
             public bool playOnAwake { get { return ps.playOnAwake; } set { ps.playOnAwake = value; } }
+            public float simulationSpeed { get { return ps.simulationSpeed; } set { ps.simulationSpeed = value; } }
         }
 
         public struct MinMaxCurve

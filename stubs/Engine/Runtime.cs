@@ -48,7 +48,9 @@ namespace UnityEngine
         static readonly string baseDir = Path.Combine(Path.GetTempPath(), "unity-standin");
         public static string dataPath { get; set; } = Path.Combine(baseDir, "Data");
         public static string streamingAssetsPath { get; set; } = Path.Combine(baseDir, "Data", "StreamingAssets");
-        public static string persistentDataPath { get; set; } = Path.Combine(baseDir, "persistent");
+        static string persistent = Path.Combine(baseDir, "persistent");
+        // As in Unity, the folder exists once the game asks for it.
+        public static string persistentDataPath { get { Directory.CreateDirectory(persistent); return persistent; } set { persistent = value; } }
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static bool isEditor { get; set; }
         public static bool isPlaying { get; set; } = true;
