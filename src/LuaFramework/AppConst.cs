@@ -315,14 +315,14 @@ namespace LuaFramework
                 PackageUrl = packageUrl;
             }
             string address = GetMetaValueString("address");
-            string web1 = GetMetaValueString("web");
+            string web = GetMetaValueString("web");
             if (!string.IsNullOrEmpty(address))
             {
                 HttpAddress = address;
             }
-            if (!string.IsNullOrEmpty(web1))
+            if (!string.IsNullOrEmpty(web))
             {
-                WebUrl = web1;
+                WebUrl = web;
             }
             string ext = GetMetaValueString("ext");
             if (!string.IsNullOrEmpty(ext))
@@ -334,10 +334,10 @@ namespace LuaFramework
        
         public static void SetCdn()
         {
-            string web1 = GetMetaValueString("web");
+            string web = GetMetaValueString("web");
             // Init has already put a manifest or iOS config "web" value into WebUrl, so the host
             // list is left untouched. SetBeta still writes into it for channels 4, 1011 and 2005.
-            if (!string.IsNullOrEmpty(web1))
+            if (!string.IsNullOrEmpty(web))
             {//自定义cdn优先
                 return;
             }
@@ -536,15 +536,15 @@ namespace LuaFramework
                         WebUrl = "http://cdn.appzcn.gamestudio.example/assets/6KWIOSBeta/";
                     } 
                     string address = GetMetaValueString("betaAdd");
-                    string web1 = GetMetaValueString("betaWeb");
+                    string web = GetMetaValueString("betaWeb");
 
                     if (!string.IsNullOrEmpty(address))
                     {
                         HttpAddress = address;
                     }
-                    if (!string.IsNullOrEmpty(web1))
+                    if (!string.IsNullOrEmpty(web))
                     {
-                        WebUrl = web1;
+                        WebUrl = web;
                     }
                 }
                 int isTestNum = GetMetaValueInt("isTest");
@@ -611,9 +611,9 @@ namespace LuaFramework
                 {
                     try
                     {
-                        int pid = AppConst.metaData.Call<int>("getInt", metaName);
-                        Util.Log("GetMetaValue:" + metaName + "__" + pid);
-                        return pid;
+                        int value = AppConst.metaData.Call<int>("getInt", metaName);
+                        Util.Log("GetMetaValue:" + metaName + "__" + value);
+                        return value;
                     }catch(Exception ex)
                     {
                         Util.Log("GetMetaValueInt error:" + ex.Message);
@@ -647,9 +647,9 @@ namespace LuaFramework
                 {
                     try
                     {
-                        string pid = AppConst.metaData.Call<string>("getString", metaName);
-                        Util.Log("GetMetaValue:" + metaName + "__" + pid);
-                        return pid;
+                        string value = AppConst.metaData.Call<string>("getString", metaName);
+                        Util.Log("GetMetaValue:" + metaName + "__" + value);
+                        return value;
                     }catch(Exception ex)
                     {
                         Util.Log("GetMetaValueString error:" + ex.Message);

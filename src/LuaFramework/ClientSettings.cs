@@ -63,7 +63,7 @@ namespace LuaFramework
         /// <summary>
         /// CDN语言包：首行 key|语言1|语言2...，其后每行 键|文本1|文本2...
         /// </summary>
-        public static void WriteLangSetttings(string text)
+        public static void WriteLangSettings(string text)
         {
             langSettings.Clear();
             string[] lines = text.Replace("\r", string.Empty).Split('\n');
@@ -84,7 +84,7 @@ namespace LuaFramework
         /// <summary>
         /// 服务器下发的loading字段：{"键": {"语言": "文本"}}
         /// </summary>
-        public static void WriteLangSetttings2(string json)
+        public static void WriteLangSettingsJson(string json)
         {
             langSettings.Clear();
             foreach (KeyValuePair<string, MyJson.IJsonNode> item in MyJson.Parse(json).asDict())

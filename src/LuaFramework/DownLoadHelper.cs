@@ -148,7 +148,7 @@ namespace LuaFramework
         {
             if (isThreadLoad)
             {
-                Update2();
+                UpdateThreadLoad();
                 return;
             }
           
@@ -203,12 +203,11 @@ namespace LuaFramework
                     speedCheckTime = t;
                 }
 
-                float dt = Time.time;
-                if (dt - saveTime > 6 && countWhenSave != loadCount)
+                if (t - saveTime > 6 && countWhenSave != loadCount)
                 {
                     countWhenSave = loadCount;
                     Md5Manager.SaveLocal();
-                    saveTime = dt;
+                    saveTime = t;
                 }
 
                 if (loadCount >= totalCount)
@@ -248,17 +247,17 @@ namespace LuaFramework
             }
         }
 
-        public void Update2()
+        public void UpdateThreadLoad()
         {
             float sum = 0;
-            bool b = true;
+            bool allComplete = true;
             for (int i = 0; i < ths.Count; i++)
             {
                 sum += ths[i].totalLength;
                 ths[i].CheckState();
                 if (!ths[i].isComplete)
                 {
-                    b = false;
+                    allComplete = false;
                 }
             }
             totalByteLoad = sum;
@@ -269,7 +268,7 @@ namespace LuaFramework
             }
 
             //判断线程是否结束
-            if (b)
+            if (allComplete)
             {
                 enabled = false;
                 if (loadComplete != null)
@@ -296,8 +295,8 @@ namespace LuaFramework
             if (isCorrect)
             {
                 correctCount++;
-                float procent = 100f * correctCount / totalCount;
-                if (procent >= proTrack)
+                float percent = 100f * correctCount / totalCount;
+                if (percent >= proTrack)
                 {
                     Util.Log("ag_download_progress" + proTrack);
                     if (GameManager.Instance.isExtractRes)
@@ -478,8 +477,8 @@ namespace LuaFramework
             }
 
             float t = Time.time;
-            float dt = (float)www.downloadedBytes - lastReceived;
-            lastReceived = (float)www.downloadedBytes;
+            float dt = www.downloadedBytes - lastReceived;
+            lastReceived = www.downloadedBytes;
 
             if (dt > 0)
             {

@@ -14,7 +14,7 @@ namespace LuaFramework {
 /// checksums and download changes, then start Lua, load base data and fonts.
 /// </summary>
 public class GameManager : Manager {
-    string localVerison;
+    string localVersion;
     public float updateMaxSize;
     public bool isExtractRes = false;
     private bool isUpdateRes = false;
@@ -25,13 +25,13 @@ public class GameManager : Manager {
     /// </summary>
     int updateResCount = 0;
     public static GameManager Instance;
-    bool prepareEenter = false;
+    bool prepareEnter = false;
     List<string> downloadFiles = new List<string>();
     int prepareTickCount = 0;
 
     AssetBundle assetObj;
     GameObject go;
-    GameObject go1;
+    GameObject goInstance;
     Dictionary<string, string> resNameByMd5Dict = new Dictionary<string, string>();
     Dictionary<String, String> localPathDict = new Dictionary<String, String>();
     //优先加载3d模型资源 
@@ -91,8 +91,8 @@ public class GameManager : Manager {
             if (Application.version == AppConst.betaVer) {
                 isExists = false;
 
-                int ziplose = AppConst.GetMetaValueInt("zipclose");
-                if (ziplose == 1) {     //关闭使用zip
+                int zipClose = AppConst.GetMetaValueInt("zipclose");
+                if (zipClose == 1) {     //关闭使用zip
                     isExists = true;
                     // The one-second delay before the update check lets the loading UI show.
                     StartCoroutine(OnZipCloseHandler());
@@ -339,8 +339,7 @@ public class GameManager : Manager {
             // From here f is the possibly renamed local name. keyValue[0] stays the server name
             // and is passed on as the last field.
             if (AppConst.IsChangeResName()) {
-                string tmpF = GetResNameByMd5(keyValue[0]);
-                f = tmpF;
+                f = GetResNameByMd5(keyValue[0]);
             }
 
             string path = (dataPath + f).Trim();
@@ -359,7 +358,7 @@ public class GameManager : Manager {
                 Directory.CreateDirectory(dir);
             }
 
-            string url1 = url + f;
+            string fileUrl = url + f;
 
             // A missing file is always fetched. Otherwise it is fetched when the md5 or byte size
             // differs. With no local md5 record, localMd5 stays empty and never matches.
@@ -407,7 +406,7 @@ public class GameManager : Manager {
 
             if (canUpdate) {
                 // Layout: local name, url, local path, md5, size string, server name.
-                updateFiles.Add(new string[] { f, url1, path, keyValue[1].Trim(), keyValue[2], keyValue[0]});
+                updateFiles.Add(new string[] { f, fileUrl, path, keyValue[1].Trim(), keyValue[2], keyValue[0]});
                 updateMaxSize += serSize;
             }
         }
@@ -581,7 +580,7 @@ public class GameManager : Manager {
             ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = System.Text.Encoding.UTF8.CodePage;
         }
 
-        prepareEenter = true;
+        prepareEnter = true;
         AppsFlyerManager.Instance.TrackEvent("ag_lua_start", null);
         Util.SelfTrackEvent("game_lua_start");
         StartLoading.Instance.SetLoadTips(ClientSettings.getMessageByLang("LUA_INIT", string.Empty), 0, 100);
@@ -753,7 +752,7 @@ public class GameManager : Manager {
         StartLoading.loadDisposed = false;
         GameObject loading = Util.Child(GameObject.FindWithTag("ForwardCamera"), "Load");
         GameObject systemTips = Util.Child(GameObject.FindWithTag("ForwardCamera"), "SystemTips");
-        StartLoading load = new StartLoading(loading, systemTips);
+        new StartLoading(loading, systemTips);
     }
 
     public void LoadDispose() {
@@ -886,7 +885,7 @@ public class GameManager : Manager {
 
         if (assetObj != null) {
             go = assetObj.LoadAsset("HeroTeamPanel") as GameObject;
-            go1 = Instantiate(go) as GameObject;
+            goInstance = Instantiate(go);
         }
     }
 

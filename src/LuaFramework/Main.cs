@@ -15,7 +15,7 @@ namespace LuaFramework
 {
     public class Main : MonoBehaviour
     {
-        private bool spashEnd = false;
+        private bool splashEnd = false;
         private bool isBegin = false;
         private int getServerVerCount = 0;
         private bool getServerStateSuccess = false;
@@ -33,7 +33,7 @@ namespace LuaFramework
         private string game_ip3 = string.Empty;
         public static string serverVersion = "10000";
 
-        private Image SpashImage;
+        private Image SplashImage;
         private UnityWebRequest request;
         private const string BuglyAppIDForiOS = "YOUR_BUGLY_IOS_APP_ID";
         private const string BuglyAppIDForAndroid = "YOUR_BUGLY_ANDROID_APP_ID";
@@ -81,7 +81,7 @@ namespace LuaFramework
             InitLoad();
         InitLang();
 			InitBuglySDK();
-            spashEnd = true;
+            splashEnd = true;
 
             if (AppConst.socketType == 10 && Application.platform == RuntimePlatform.Android)
             {
@@ -251,7 +251,7 @@ namespace LuaFramework
         }
 		public void Begin()
         {
-            if (!isBegin && StartLoading.Instance != null && spashEnd == true)
+            if (!isBegin && StartLoading.Instance != null && splashEnd == true)
             {
                 //如果没网不执行任何操作
                 if (StartLoading.Instance.NoNetwork())
@@ -272,7 +272,7 @@ namespace LuaFramework
             //在iOS平台用www访问本地路径有延迟，文件小的话直接File
             if (Application.platform == RuntimePlatform.IPhonePlayer)
             {
-                Texture2D texture = new Texture2D(1334, 750);
+                Texture2D texture = new Texture2D(AppConst.GAME_WIDTH, AppConst.GAME_HEIGHT);
                 byte[] buffer = File.ReadAllBytes(imgUrl);
                 texture.LoadImage(buffer);
                 Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
@@ -406,46 +406,46 @@ namespace LuaFramework
             if (string.IsNullOrEmpty(www.error))
             {
                 MessagePackObject mpresult = Util.GetFromMsgpackBytes(www.bytes);
-                MessagePackObjectDictionary soj = mpresult.AsDictionary();
-                MessagePackObject msgdata = soj[(MessagePackObject)("d")];
+                MessagePackObjectDictionary root = mpresult.AsDictionary();
+                MessagePackObject msgdata = root["d"];
                 MessagePackObjectDictionary ht = msgdata.AsDictionary();
                 if (ht == null)
                     yield break;
                 getServerStateSuccess = true;
                 Util.Log("LoadServerVer:" + msgdata.ToString());
-                if (ht.ContainsKey((MessagePackObject)"error"))
+                if (ht.ContainsKey("error"))
                 {
-                    string text = ht[(MessagePackObject)"error"].AsString();
+                    string text = ht["error"].AsString();
                     StartLoading.Instance.ClientDisable(text);
                     yield break;
                 }
 
-                if (ht.ContainsKey((MessagePackObject)"r_ver"))
+                if (ht.ContainsKey("r_ver"))
                 {
-                    serverVersion = ht[(MessagePackObject)"r_ver"].AsString();
+                    serverVersion = ht["r_ver"].AsString();
                 }
-                if (ht.ContainsKey((MessagePackObject)"content"))
+                if (ht.ContainsKey("content"))
                 {
-                    AppConst.notices = ht[(MessagePackObject)"content"].AsString();
+                    AppConst.notices = ht["content"].AsString();
                     int notice = AppConst.GetMetaValueInt("game.notice");
                     if (notice == 1)
                     {
                         AppConst.notices = string.Empty;
                     }
                 }
-                if (ht.ContainsKey((MessagePackObject)"loading"))
+                if (ht.ContainsKey("loading"))
                 {
-                    loadingLang = ht[(MessagePackObject)"loading"].ToString();
+                    loadingLang = ht["loading"].ToString();
 
                     if (!string.IsNullOrEmpty(loadingLang))
                     {
-                        ClientSettings.WriteLangSetttings2(loadingLang);
+                        ClientSettings.WriteLangSettingsJson(loadingLang);
                     }
                 }
                
-                if (ht.ContainsKey((MessagePackObject)"cdn_status"))
+                if (ht.ContainsKey("cdn_status"))
                 {
-                    int status = ht[(MessagePackObject)"cdn_status"].AsInt32();
+                    int status = ht["cdn_status"].AsInt32();
                     if (status == 1)
                     {
                         StartLoading.Instance.ClientDisable(ClientSettings.getMessageByLang("Server_Maintain"));
@@ -456,23 +456,23 @@ namespace LuaFramework
 				{
 					serverVersion = UnityEngine.Random.value+"";
 				}
-                if (ht.ContainsKey((MessagePackObject)"trial_ver"))
+                if (ht.ContainsKey("trial_ver"))
                 {
-                    AppConst.betaVer = ht[(MessagePackObject)"trial_ver"].AsString();
+                    AppConst.betaVer = ht["trial_ver"].AsString();
                 }
 
-                if (ht.ContainsKey((MessagePackObject)"ver"))
+                if (ht.ContainsKey("ver"))
                 {
-                    AppConst.appVer = ht[(MessagePackObject)"ver"].AsString();
+                    AppConst.appVer = ht["ver"].AsString();
                 }
-                if (ht.ContainsKey((MessagePackObject)"res_ver"))
+                if (ht.ContainsKey("res_ver"))
                 {
-                    AppConst.resVer = ht[(MessagePackObject)"res_ver"].AsInt32() + "";
+                    AppConst.resVer = ht["res_ver"].AsInt32() + "";
                 }
-				if(ht.ContainsKey((MessagePackObject)"cdn_domain"))
+				if(ht.ContainsKey("cdn_domain"))
 				{
 					AppConst.cdns = new List<string>();
-					IList<MessagePackObject> cdns = ht[(MessagePackObject)"cdn_domain"].AsList();
+					IList<MessagePackObject> cdns = ht["cdn_domain"].AsList();
 					for(int ii = 0; ii < cdns.Count; ii++)
 					{
 						string str = cdns[ii].AsString();
@@ -483,23 +483,23 @@ namespace LuaFramework
 						AppConst.WebUrl = AppConst.cdns[0]+"/";
 					}
 				}
-                if (ht.ContainsKey((MessagePackObject)"open_gameload"))
+                if (ht.ContainsKey("open_gameload"))
                 {
                     if (AppConst.socketType == 2005 || AppConst.socketType <= 4)
                     {
-                        AppConst.open_gameload = ht[(MessagePackObject)"open_gameload"].AsInt32();
+                        AppConst.open_gameload = ht["open_gameload"].AsInt32();
                     }
                     if (AppConst.socketType >= 301 && AppConst.socketType < 1000)
                     {
                         AppConst.open_gameload = 1;
                     }
                 }
-                if (ht.ContainsKey((MessagePackObject)"skus"))
+                if (ht.ContainsKey("skus"))
                 {
                     int initSku = AppConst.GetMetaValueInt("init_sku");
                     if (initSku == 1)
                     {
-                        SDKManager.SdkInitSku(ht[(MessagePackObject)"skus"].ToString());
+                        SDKManager.SdkInitSku(ht["skus"].ToString());
                     }
                 }
                 AppConst.SetCdn();
@@ -598,7 +598,7 @@ namespace LuaFramework
                 yield break;
             }
             getLangTxtSuccess = true;
-            ClientSettings.WriteLangSetttings(www.downloadHandler.text);
+            ClientSettings.WriteLangSettings(www.downloadHandler.text);
             StartLoading.Instance.InitLang();
             AppConst.cdnHostErrorCount = 0;
 
@@ -703,7 +703,7 @@ namespace LuaFramework
                 AppConst.UpdateMode = false;
                 AppConst.LuaBundleMode = false;
             }
-            Application.targetFrameRate = 30;
+            Application.targetFrameRate = AppConst.GameFrameRate;
             // 检查版本、应用启动错误  
             Util.LogOnScreen("检测版本设置：" + appVer + "__" + Application.version + "_" + AppConst.UpdateMode + "_" + AppConst.LuaBundleMode + "_" + resVer);
             if (NeedDownLoadApp(appVer))
@@ -732,16 +732,13 @@ namespace LuaFramework
             bool needDown = false;
             if (Application.isEditor || !string.IsNullOrEmpty(AppConst.TestAddress))
             {
-                needDown = false;
-                return needDown;
+                return false;
             }
             if (string.IsNullOrEmpty(appVer))
             {
                 return false;
             }
-            string tVer = appVer;
-
-            string[] vers = tVer.Split('.');
+            string[] vers = appVer.Split('.');
             string[] curVers = Application.version.Split('.');
 
 
@@ -749,7 +746,7 @@ namespace LuaFramework
             string verb = curVers[0] + "." + curVers[1];
 
             int vb = int.Parse(curVers[0]);
-            if (vb < 900 && !string.IsNullOrEmpty(tVer) && !vera.Equals(verb))
+            if (vb < 900 && !string.IsNullOrEmpty(appVer) && !vera.Equals(verb))
             {
                 needDown = true;
             }
@@ -777,7 +774,7 @@ namespace LuaFramework
         void InitAppsflyer()
         {
             GameObject appsFlyerGo = new GameObject();
-            AppsFlyerManager appsFlyerManager = appsFlyerGo.AddComponent<AppsFlyerManager>() as AppsFlyerManager;
+            AppsFlyerManager appsFlyerManager = appsFlyerGo.AddComponent<AppsFlyerManager>();
             appsFlyerGo.name = "AppsFlyerManager";
             appsFlyerGo.transform.SetParent(this.gameObject.transform);
             AppFacade.Instance.AddManager("AppsFlyerManager", appsFlyerManager);
@@ -788,9 +785,7 @@ namespace LuaFramework
         }
         void InitTapDB()
         {
-            string resVer = "v" + Application.version;
-            string abVer = AppConst.resVer;
-            resVer = resVer + "." + abVer;
+            string resVer = "v" + Application.version + "." + AppConst.resVer;
             if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
             {
                 string gameid = "YOUR_TAPDB_APP_ID";
@@ -851,7 +846,7 @@ namespace LuaFramework
             if (Application.platform == RuntimePlatform.Android)
             {
                 GameObject ucgo = new GameObject();
-                UCCallbackMessage ucmg = ucgo.AddComponent<UCCallbackMessage>() as UCCallbackMessage;
+                ucgo.AddComponent<UCCallbackMessage>();
                 ucgo.name = "UCCallbackMessage";
             }
         }

@@ -75,8 +75,7 @@ public class Md5Manager
             // A file counts as correct only when both lists hold an entry for it. md5 and size are
             // compared as exact strings, so "100" and "0100" differ.
             if(lInfo!=null && sInfo !=null){
-                bool isEqule = lInfo.md5 == sInfo.md5 && lInfo.size == sInfo.size;
-                return isEqule;
+                return lInfo.md5 == sInfo.md5 && lInfo.size == sInfo.size;
             }
             if(lInfo ==null){
                 Util.LogOnScreen("l==null"+name);
