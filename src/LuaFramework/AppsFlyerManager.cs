@@ -63,15 +63,15 @@ namespace LuaFramework
                 }
                 else
                 {
-                    Dictionary<string, string> values2 = new Dictionary<string, string>();
+                    Dictionary<string, string> values = new Dictionary<string, string>();
                     MyJson.IJsonNode node = MyJson.Parse(jsons);
                     IDictionary<string, MyJson.IJsonNode> idict = node.asDict();
                     foreach (string key in idict.Keys)
                     {
                         // jsons must be a JSON object; every value is sent as a string.
-                        values2.Add(key, idict[key].AsString());
+                        values.Add(key, idict[key].AsString());
                     }
-                    AppsFlyer.trackRichEvent(event_name, values2);
+                    AppsFlyer.trackRichEvent(event_name, values);
                 }
             }
         }

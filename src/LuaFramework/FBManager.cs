@@ -150,7 +150,7 @@ namespace LuaFramework
 
         public static void ShareLink(string contentURL = "",string contentTitle ="",string contentDescription = "",string photoURL = "", LuaFunction callback = null)
         {
-            FacebookDelegate<IShareResult> callback3 = delegate (IShareResult result) {
+            FacebookDelegate<IShareResult> shareBack = delegate (IShareResult result) {
                 if (result == null)
                 {
                     Util.LogOnScreen("Null Response");
@@ -181,12 +181,12 @@ namespace LuaFramework
                     callback.Call<string>(message);
                 }
             };
-            FB.ShareLink(string.IsNullOrEmpty(contentURL) ? null : new Uri(contentURL), contentTitle, contentDescription, string.IsNullOrEmpty(photoURL) ? null : new Uri(photoURL), callback3);
+            FB.ShareLink(string.IsNullOrEmpty(contentURL) ? null : new Uri(contentURL), contentTitle, contentDescription, string.IsNullOrEmpty(photoURL) ? null : new Uri(photoURL), shareBack);
         }
 
         public static void FeedShare(string toId = "", string link = "", string linkName = "", string linkCaption = "", string linkDescription = "", string picture = "", string mediaSource = "", LuaFunction callback = null)
         {
-            FacebookDelegate<IShareResult> callback3 = delegate (IShareResult result) {
+            FacebookDelegate<IShareResult> shareBack = delegate (IShareResult result) {
                 if (result == null)
                 {
                     Util.LogOnScreen("Null Response");
@@ -216,12 +216,12 @@ namespace LuaFramework
                     callback.Call<string>(message);
                 }
             };
-            FB.FeedShare(toId, string.IsNullOrEmpty(link) ? null : new Uri(link), linkName, linkCaption, linkDescription, string.IsNullOrEmpty(picture) ? null : new Uri(picture), mediaSource, callback3);
+            FB.FeedShare(toId, string.IsNullOrEmpty(link) ? null : new Uri(link), linkName, linkCaption, linkDescription, string.IsNullOrEmpty(picture) ? null : new Uri(picture), mediaSource, shareBack);
         }
 
         public static void GetAppLink(LuaFunction callback = null)
         {
-            FacebookDelegate<IAppLinkResult> callback2 = delegate (IAppLinkResult result) {
+            FacebookDelegate<IAppLinkResult> appLinkBack = delegate (IAppLinkResult result) {
                 if (result == null)
                 {
                     Util.LogOnScreen("Null Response");
@@ -254,7 +254,7 @@ namespace LuaFramework
                     callback.Call<string>(message);
                 }
             };
-            FB.GetAppLink(callback2);
+            FB.GetAppLink(appLinkBack);
         }
 
         public static bool IsLoggedIn()

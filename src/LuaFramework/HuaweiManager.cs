@@ -37,17 +37,17 @@ namespace LuaFramework {
             AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
             AndroidJavaObject result = jo.Call<AndroidJavaObject>("createPayReq",amount,productName,productDesc);
-            string string_1 = jo.Call<string>("GetStringForSign",result);
+            string signStr = jo.Call<string>("GetStringForSign",result);
             string sign = jo.Call<string>("rsaSign",result);
             // extReserved is set after GetStringForSign and rsaSign have run, so neither the
             // returned string nor the logged sign includes it.
             result.Set<string>("extReserved",extReserved);
                 
-            Util.Log(string_1 + "_" + sign);
+            Util.Log(signStr + "_" + sign);
             Util.Log("extReserved:"+extReserved);
-            payDict.Add(string_1,result);
+            payDict.Add(signStr,result);
             
-            return string_1;
+            return signStr;
         }
         /// <summary>
         /// Same pattern as CreatePayReq. The returned sign string is the key for DoOrderReq, and a
@@ -58,11 +58,11 @@ namespace LuaFramework {
             AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
             AndroidJavaObject result = jo.Call<AndroidJavaObject>("CreateOrderRequest",reqId);
-            string string_1 = jo.Call<string>("GetStringForSign",result);
+            string signStr = jo.Call<string>("GetStringForSign",result);
             
-            orderDict.Add(string_1,result);
-            Util.Log("signStr:" + string_1);
-            return string_1;
+            orderDict.Add(signStr,result);
+            Util.Log("signStr:" + signStr);
+            return signStr;
         }
         public static string CheckPay()
         {
@@ -101,11 +101,11 @@ namespace LuaFramework {
         public static void DoOrderReq(string signStr,string signKey){
             if(orderDict.ContainsKey(signStr)){
                 
-                AndroidJavaObject obj_1 = orderDict[signStr];
+                AndroidJavaObject orderReq = orderDict[signStr];
                 AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
                 AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
-                obj_1.Set<string>("sign",signKey);
-                jo.Call("getPayDetail", obj_1);
+                orderReq.Set<string>("sign",signKey);
+                jo.Call("getPayDetail", orderReq);
             }
         }
         public static void ReportRoleInfo(string server_id,string role_level,string role_name,string sociaty_name) {
