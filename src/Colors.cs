@@ -82,8 +82,7 @@ public class Colors
 
     static public Color GetColorByFloat(int r, int g, int b, int a)
     {
-        Color c = new Color((float)r / 255, (float)g / 255, (float)b / 255, (float)a / 255);
-        return c;
+        return new Color((float)r / 255, (float)g / 255, (float)b / 255, (float)a / 255);
     }
 
     static public Color GetColorByOxStr(string input)
@@ -102,8 +101,7 @@ public class Colors
         int r = Convert.ToInt32(strr, 16);
         int g = Convert.ToInt32(strg, 16);
         int b = Convert.ToInt32(strb, 16);
-        Color cl = new Color((float)r / 255, (float)g / 255, (float)b / 255, 1);
-        return cl;
+        return new Color((float)r / 255, (float)g / 255, (float)b / 255, 1);
     }
 
     static public void InitColors()

@@ -83,11 +83,8 @@ public class EventTriggerBehaviour : MonoBehaviour {
         TriggerFunction triggerData;
         // Does not touch the dictionary, so OnDestroy can call it while iterating TriggerHandlers.
         if (TriggerHandlers.TryGetValue(eventID, out triggerData)) {
-            EventTrigger.Entry entry = triggerData.eventEntry;
-            LuaFunction Luaf = triggerData.luaf;
-
-            entry.callback.RemoveAllListeners();
-            Luaf.Dispose();
+            triggerData.eventEntry.callback.RemoveAllListeners();
+            triggerData.luaf.Dispose();
         }
     }
 

@@ -12,13 +12,13 @@ public class LoadTask {
     public List<LoadUnit> units;
     public bool isDone;
     Action callback;
-    public LoadTask(string mTaskName,Action callback) {
-        this.taskName = mTaskName;
+    public LoadTask(string taskName,Action callback) {
+        this.taskName = taskName;
         this.callback = callback;
         string[] dependencies = LuaFramework.GameManager.Instance.ResManager.GetDependencies(taskName);
 
         units = new List<LoadUnit>();
-        if (mTaskName.IndexOf("tower")>=0)
+        if (taskName.IndexOf("tower")>=0)
         LuaFramework.Util.Log("dependencies.Length..............."+ taskName+"_"+dependencies.Length);
         // Dependencies are added before the package itself, so the named package is always the
         // last unit.
@@ -27,7 +27,7 @@ public class LoadTask {
             units.Add(unit);
         }
         units.Add(LoadManager.CreateUnit(taskName));
-        if (mTaskName.IndexOf("tower") >= 0) {
+        if (taskName.IndexOf("tower") >= 0) {
             for (int i = 0; i < units.Count; i++) {
                 LuaFramework.Util.Log("..............................sdasdasdasd" + units[i].unitName);
             }

@@ -44,8 +44,7 @@ public class LoadUnit {
     }
     public GameObject getPrefab(string name) {
         if (m_AssetBundle!=null) {
-        GameObject myLoadedAsset = m_AssetBundle.LoadAsset<GameObject>(name);
-            return myLoadedAsset;
+            return m_AssetBundle.LoadAsset<GameObject>(name);
         }
         return null;
     }

@@ -143,7 +143,7 @@ public class AssetTests
         Assert.Equal(4, Count(lua));
         Assert.Single(ui.Cast<Transform>(), t => t.name == "BagPanel");
 
-        // fromCach: made at once from the loaded bundle, holding a reference of its own
+        // fromCache: made at once from the loaded bundle, holding a reference of its own
         panels.CreatePanel("bag", "Shop", on, false, true);
         Assert.Equal(5, Count(lua));
         Assert.Equal(3, Res.GetLoadedAssetBundle("bag").m_ReferencedCount);

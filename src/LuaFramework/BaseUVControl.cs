@@ -12,11 +12,11 @@ namespace LuaFramework
         /// Registers itself with the animator, so PlayEnd is only called once this animator has
         /// finished a run.
         /// </summary>
-        public BaseUVControl(UVTextureAnimator uvanimtor, LuaInterface.LuaFunction luaFun,LuaInterface.LuaTable luat)
+        public BaseUVControl(UVTextureAnimator uvAnimator, LuaInterface.LuaFunction luaFun,LuaInterface.LuaTable luat)
         {
             this.luat = luat;
             this.luaFun = luaFun;
-            uvanimtor.SetUVControl(this);
+            uvAnimator.SetUVControl(this);
         }
 
         public void PlayEnd()

@@ -77,8 +77,8 @@ namespace LuaFramework
                 {
                     GameObject effect = GameObject.Instantiate(prefab);
                     effect.name = assetName;
-                    UVTextureAnimator uVTextureAnimator = effect.GetComponentInChildren<UVTextureAnimator>();
-                    if (uVTextureAnimator == null)
+                    UVTextureAnimator uvAnimator = effect.GetComponentInChildren<UVTextureAnimator>();
+                    if (uvAnimator == null)
                     {
                         effect.AddComponent<ParticleAutoDestruction>();
                     }
@@ -99,7 +99,7 @@ namespace LuaFramework
                     }
                     effect.transform.localScale =new Vector3(1,1,1);
                     Util.RefreshShader(effect);
-                    ResetSize(effect, 750f / Util.CanvasHeight);
+                    ResetSize(effect, AppConst.GAME_HEIGHT / Util.CanvasHeight);
                     go[i] = effect;
                 }
 
@@ -154,7 +154,6 @@ namespace LuaFramework
             {
                 GameObject.Destroy(effect);
             }
-            var assetName = name;
             var abName = name.ToLower();
             ResManager.UnloadAssetBundle(abName, false);
         }

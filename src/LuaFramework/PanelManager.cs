@@ -110,11 +110,11 @@ namespace LuaFramework
             // A 2048x1024 image (ratio 2) on 1920x1080 (ratio 1.78) is scaled uniformly by
             // CanvasHeight / 1024. A narrower image is instead resized to CanvasWidth wide,
             // keeping its ratio.
-            float screenr = (float)Screen.width / (float)Screen.height;
+            float screenr = (float)Screen.width / Screen.height;
             if (targetr > screenr)
             {
                 //如果图片宽高比大于目标宽高比，则以height为基础进行缩放  
-                float scale = ((float)Util.CanvasHeight) / rt.sizeDelta.y;
+                float scale = Util.CanvasHeight / rt.sizeDelta.y;
                 rt.localScale = new Vector3(scale, scale, 1);
             }
             else
@@ -140,7 +140,7 @@ namespace LuaFramework
 
 
 
-        private void CreateCustomPanel(string abName, string assetName, LuaFunction func = null, bool topLayer = false, bool fromCach = false)
+        private void CreateCustomPanel(string abName, string assetName, LuaFunction func = null, bool topLayer = false, bool fromCache = false)
         {
             
             // Only "Guanka" is throttled. While lockTime is nonzero, a request within 3 seconds of
@@ -175,9 +175,9 @@ namespace LuaFramework
             }
 
 
-            if (fromCach)
+            if (fromCache)
             {
-                // With fromCach set, an already loaded prefab is used synchronously. Otherwise the
+                // With fromCache set, an already loaded prefab is used synchronously. Otherwise the
                 // call falls through to the asynchronous load.
                 GameObject cache = ResManager.GetPrefab(abName, assetName);
                 if (cache != null)
@@ -205,7 +205,7 @@ namespace LuaFramework
 
         private void LoadComplete(string abName, string assetName, GameObject prefab, LuaFunction func = null, bool topLayer = false)
         {
-            GameObject go = GameObject.Instantiate(prefab) as GameObject;
+            GameObject go = GameObject.Instantiate(prefab);
             // Naming the instance after the asset lets Find locate it later.
             go.name = assetName;
 
@@ -256,9 +256,9 @@ namespace LuaFramework
             CreateCustomPanel(abName, assetName, func, topLayer);
         }
 
-        public void CreatePanel(string abName, string assetName, LuaFunction func = null, bool topLayer = false, bool fromCach = false)
+        public void CreatePanel(string abName, string assetName, LuaFunction func = null, bool topLayer = false, bool fromCache = false)
         {
-            CreateCustomPanel(abName, assetName, func, topLayer, fromCach);
+            CreateCustomPanel(abName, assetName, func, topLayer, fromCache);
         }
 
         /// <summary>
@@ -273,7 +273,7 @@ namespace LuaFramework
                 GameObject prefab = objs[0] as GameObject;
                 if (prefab == null) return;
                 
-                GameObject go = GameObject.Instantiate(prefab) as GameObject;
+                GameObject go = GameObject.Instantiate(prefab);
                 go.name = assetName;
                 if (topLayer)
                 {
