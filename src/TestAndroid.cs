@@ -37,7 +37,7 @@ public class TestAndroid : MonoBehaviour {
 		// called methods.
 		AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 		AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
-		string retStr = jo.Call<string>("ShowDialog","Jar4Android","Wow,Amazing!It's worked!");
+		jo.Call<string>("ShowDialog","Jar4Android","Wow,Amazing!It's worked!");
 	}
 
 	//设置震动
@@ -45,7 +45,7 @@ public class TestAndroid : MonoBehaviour {
 		
 		AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 		AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
-		string retStr = jo.Call<string>("SetVibrator");
+		jo.Call<string>("SetVibrator");
 	}
 	
 	

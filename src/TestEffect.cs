@@ -38,13 +38,10 @@ public class TestEffect : MonoBehaviour {
 			
 			GameObject prefab = objs[0] as GameObject;
 			if (prefab == null) return;
-			effect= GameObject.Instantiate(prefab) as GameObject;
+			effect= GameObject.Instantiate(prefab);
 			effect.name=assetName;
 
-			Vector3 vector = new Vector3();
-			vector.x = effect.transform.localPosition.x;
-			vector.y = effect.transform.localPosition.y;
-			vector.z = effect.transform.localPosition.z;
+			Vector3 vector = effect.transform.localPosition;
 
 			Vector3 rotationV=effect.transform.localRotation.eulerAngles;
 

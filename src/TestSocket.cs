@@ -23,7 +23,7 @@ public class TestSocket : MonoBehaviour {
 	/// </summary>
 	public int serverIdx = -1;
 	/// <summary>
-	/// Never read here; ConnectSocket and the static callbacks declare their own local or parameter
+	/// Never read here; ConnectSocket, HttpLogin and the static callbacks declare their own local or parameter
 	/// named data.
 	/// </summary>
 	public static string data;
@@ -118,10 +118,10 @@ public class TestSocket : MonoBehaviour {
 		m.Add ("e", new MyJson.JsonNode_ValueString (deviceId));
 		m.Add ("d", new MyJson.JsonNode_ValueNumber (1));
 		m.Add ("a", new MyJson.JsonNode_ValueString ("en"));
-		string hh = m.ToString ();
-		Debug.Log ("StartLoginGame:" + hh);
+		string json = m.ToString ();
+		Debug.Log ("StartLoginGame:" + json);
 		
-		network.SendMsgPack ( hh );
+		network.SendMsgPack ( json );
 	}
 		
 
@@ -195,10 +195,10 @@ public class TestSocket : MonoBehaviour {
 
 		AddMessage ("-------------------------------------");
 
-		StartCoroutine( Next2() );
+		StartCoroutine( LoginAfterDelay() );
 	}
 
-	IEnumerator Next2(){
+	IEnumerator LoginAfterDelay(){
 		// Waits one second between zones before the next gateway login.
 		yield return new WaitForSeconds (1);
 		HttpLogin ();
@@ -227,10 +227,10 @@ public class TestSocket : MonoBehaviour {
 			startTest = false;
 			return;
 		}
-		string đata = tokens [serverIdx];
+		string data = tokens [serverIdx];
 		// Each token is "zone|auth_token"; for "3|AUTH_TOKEN_3" the label becomes "3区".
-		string[] ds = đata.Split ('|');
-		Debug.Log ("serverData:"+đata);
+		string[] ds = data.Split ('|');
+		Debug.Log ("serverData:"+data);
 
 		serverName = ds [0]+"区";
 		MyJson.JsonNode_Object node = new MyJson.JsonNode_Object ();

@@ -7,12 +7,12 @@ public class TestUI : Manager {
 
 
 	ResourceManager resMgr;
-	BattleManager batteMgr;
+	BattleManager battleMgr;
 
 	void Start () {
 
 		resMgr = gameObject.GetComponent<ResourceManager>();
-		batteMgr = gameObject.GetComponent<BattleManager> ();
+		battleMgr = gameObject.GetComponent<BattleManager> ();
 
 		// LoadPrefab in load depends on this Initialize call having finished, so clicking before
 		// the log line appears may find nothing loaded.
@@ -24,8 +24,7 @@ public class TestUI : Manager {
 	}
 
 	void load(){
-		string name = "UVAniHHRDAdd";
-		string assetName = name;
+		string assetName = "UVAniHHRDAdd";
 		string abName = "effect/commonresources" + AppConst.ExtName;
 
 		resMgr.LoadPrefab (abName, assetName, delegate(UnityEngine.Object[] objs) {
@@ -63,7 +62,7 @@ public class TestUI : Manager {
 
 	public void CreateHpBar(){
 		GameObject barBack = new GameObject ();
-		Image barbackImage = barBack.AddComponent<Image> ();
+		barBack.AddComponent<Image> ();
 		// ForwardParent may be null when no object tagged "ForwardCamera" exists, which leaves the
 		// bar at the scene root.
 		barBack.transform.SetParent(ForwardParent);
